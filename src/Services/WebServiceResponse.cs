@@ -1,0 +1,11 @@
+using System;
+using System.Net;
+
+namespace SymeRia.Services
+{
+    public class WebServiceResponse
+    {
+        public HttpStatusCode StatusCode;
+        public String Content;
+    }
+}
