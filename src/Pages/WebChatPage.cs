@@ -1,6 +1,5 @@
 using Microsoft.AppCenter.Crashes;
 using Microsoft.Maui.Controls;
-using SymeRia.Popup;
 using SymeRia.Controls;
 using SymeRia.Helpers;
 using SymeRia.Models;
@@ -10,7 +9,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Plugin.SecureStorage;
 using System.Text;
-using SymeRia.Content;
 
 namespace SymeRia.Pages
 {

@@ -457,7 +457,7 @@ namespace SymeRia.Services
                 var request = new HttpRequestMessage
                 {
                     Method = HttpMethod.Get,
-                    RequestUri = new Uri( "https://apps.applozic.com/rest/ws/" + endpoint ), // https://docs.applozic.com/reference#group-list
+                    RequestUri = new Uri( Constant.ChatUrl + endpoint ), // https://docs.applozic.com/reference#group-list
                 };
 
                 request.Headers.Accept.Clear();
@@ -524,7 +524,7 @@ namespace SymeRia.Services
                 var request = new HttpRequestMessage
                 {
                     Method = HttpMethod.Post,
-                    RequestUri = new Uri("https://apps.applozic.com/rest/ws/" + endpoint), // https://docs.applozic.com/reference#group-list
+                    RequestUri = new Uri(Constant.ChatUrl + endpoint), // https://docs.applozic.com/reference#group-list
                 };
 
                 request.Headers.Accept.Clear();

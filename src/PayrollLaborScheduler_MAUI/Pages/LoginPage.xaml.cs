@@ -12,8 +12,6 @@ using Microsoft.Maui.Storage;
 using Newtonsoft.Json;
 using Microsoft.AppCenter.Analytics;
 using System.Collections.Generic;
-using SymeRia.LocalModels;
-using SymeRia.DBManagers;
 using Mopups.Services;
 using Microsoft.Maui.Graphics;
 using System.Linq;

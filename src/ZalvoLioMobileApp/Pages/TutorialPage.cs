@@ -1,4 +1,3 @@
-using SymeRia.Content;
 using SymeRia.Helpers;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using SymeRia.Controls;
 using SymeRia.Helpers;
 using SymeRia.Models;
 using SymeRia.Services;
-using SymeRia.ViewModels;
 
 namespace SymeRia.Pages;
 public class RequestToTradePage : ContentPage

@@ -1,7 +1,5 @@
     using Mopups.Pages;
-    using SymeRia.BaseClass;
     using SymeRia.Helpers;
-    using SymeRia.Models.ViewModels;
     using System;
 
     namespace SymeRia.Pages

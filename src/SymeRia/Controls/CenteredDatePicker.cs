@@ -1,0 +1,9 @@
+namespace SymeRia.Controls
+{
+    public class CenteredDatePicker : DatePicker
+    {
+        public CenteredDatePicker()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SymeRia.Controls
+{
+    public class CustomEditor : Editor
+    {
+        public CustomEditor()
+        {
+        }
+    }
+}

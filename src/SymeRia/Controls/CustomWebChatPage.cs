@@ -1,0 +1,9 @@
+namespace SymeRia.Controls
+{
+    public class CustomWebChatPage : ContentPage
+    {
+        public CustomWebChatPage()
+        {
+        }
+    }
+}

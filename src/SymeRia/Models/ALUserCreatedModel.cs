@@ -1,0 +1,7 @@
+namespace SymeRia.Models
+{
+    public class ALUserCreatedModel
+    {
+        public string deviceKey { get; set; }
+    }
+}

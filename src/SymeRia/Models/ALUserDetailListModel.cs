@@ -1,0 +1,6 @@
+namespace SymeRia.Models
+{
+    public class ALUserDetailListModel
+    {
+    }
+}

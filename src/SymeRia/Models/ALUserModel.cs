@@ -1,0 +1,7 @@
+namespace SymeRia.Models
+{
+    public class ALUserModel
+    {
+        public string displayName { get; set; }
+    }
+}

@@ -1,0 +1,49 @@
+// Stand-in for Microsoft.Maui.Controls: tap gestures and commands.
+using System.Windows.Input;
+
+namespace Microsoft.Maui.Controls;
+
+public interface IGestureRecognizer
+{
+}
+
+public class TappedEventArgs : EventArgs
+{
+}
+
+public class TapGestureRecognizer : Element, IGestureRecognizer
+{
+    public ICommand Command { get; set; }
+    public object CommandParameter { get; set; }
+
+    public event EventHandler<TappedEventArgs> Tapped;
+
+    public void SendTapped(View sender)
+    {
+        if (Command != null && Command.CanExecute(CommandParameter))
+            Command.Execute(CommandParameter);
+        Tapped?.Invoke(sender, new TappedEventArgs());
+    }
+}
+
+public class Command : ICommand
+{
+    readonly Action execute;
+
+    public Command(Action execute)
+    {
+        this.execute = execute;
+    }
+
+    public event EventHandler CanExecuteChanged { add { } remove { } }
+
+    public bool CanExecute(object parameter)
+    {
+        return true;
+    }
+
+    public void Execute(object parameter)
+    {
+        execute();
+    }
+}

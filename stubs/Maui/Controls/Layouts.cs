@@ -1,0 +1,132 @@
+// Stand-in for Microsoft.Maui.Controls: layouts that keep their children (StackLayout, Grid, ContentView, ScrollView, Frame).
+namespace Microsoft.Maui.Controls;
+
+public abstract class Layout : View
+{
+    static readonly BindableProperty PaddingProperty = BindableProperty.Create<Thickness>("Padding");
+
+    protected Layout()
+    {
+        Children = new ElementCollection<IView>(this);
+    }
+
+    public IList<IView> Children { get; }
+    public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+    public bool IsClippedToBounds { get; set; }
+
+    public void Add(IView child)
+    {
+        Children.Add(child);
+    }
+
+    public override IEnumerable<Element> GetVisualChildren()
+    {
+        return Children.OfType<Element>();
+    }
+}
+
+public class StackLayout : Layout
+{
+    public StackOrientation Orientation { get; set; }
+    public double Spacing { get; set; }
+}
+
+public sealed class RowDefinition
+{
+    public GridLength Height { get; set; } = GridLength.Star;
+}
+
+public sealed class ColumnDefinition
+{
+    public GridLength Width { get; set; } = GridLength.Star;
+}
+
+public class Grid : Layout
+{
+    static readonly BindableProperty RowProperty = BindableProperty.Create("Row", 0);
+    static readonly BindableProperty ColumnProperty = BindableProperty.Create("Column", 0);
+
+    public IList<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
+    public IList<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
+    public double RowSpacing { get; set; }
+    public double ColumnSpacing { get; set; }
+
+    internal static void SetCell(BindableObject view, int column, int row)
+    {
+        view.SetValue(ColumnProperty, column);
+        view.SetValue(RowProperty, row);
+    }
+
+    // Shown row by row, each row from left to right.
+    public override IEnumerable<Element> GetVisualChildren()
+    {
+        return base.GetVisualChildren().OrderBy(c => (int)c.GetValue(RowProperty)).ThenBy(c => (int)c.GetValue(ColumnProperty));
+    }
+}
+
+public static class GridExtensions
+{
+    public static void Add(this Grid grid, IView view, int column = 0, int row = 0)
+    {
+        Grid.SetCell((BindableObject)view, column, row);
+        grid.Children.Add(view);
+    }
+}
+
+public class ContentView : View
+{
+    static readonly BindableProperty PaddingProperty = BindableProperty.Create<Thickness>("Padding");
+    View content;
+
+    public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
+
+    public View Content
+    {
+        get => content;
+        set
+        {
+            RemoveLogicalChild(content);
+            content = value;
+            AddLogicalChild(value);
+            OnPropertyChanged();
+        }
+    }
+
+    public override IEnumerable<Element> GetVisualChildren()
+    {
+        return content == null ? Enumerable.Empty<Element>() : new[] { content };
+    }
+}
+
+public class ScrollView : View
+{
+    View content;
+
+    public View Content
+    {
+        get => content;
+        set
+        {
+            RemoveLogicalChild(content);
+            content = value;
+            AddLogicalChild(value);
+            OnPropertyChanged();
+        }
+    }
+
+    public override IEnumerable<Element> GetVisualChildren()
+    {
+        return content == null ? Enumerable.Empty<Element>() : new[] { content };
+    }
+}
+
+public class Frame : ContentView
+{
+    public Frame()
+    {
+        Padding = 20;
+    }
+
+    public float CornerRadius { get; set; } = -1;
+    public bool HasShadow { get; set; } = true;
+}

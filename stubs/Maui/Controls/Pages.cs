@@ -1,0 +1,337 @@
+// Stand-in for Microsoft.Maui.Controls: pages, their toolbar, appearing/disappearing, back button and navigation.
+using System.Windows.Input;
+using Microsoft.Maui.Graphics;
+
+namespace Microsoft.Maui.Controls;
+
+public class Page : VisualElement
+{
+    bool hasAppeared;
+
+    public Page()
+    {
+        ToolbarItems = new ElementCollection<ToolbarItem>(this);
+        Navigation = new NavigationProxy(this);
+    }
+
+    public string Title { get; set; }
+    public ImageSource IconImageSource { get; set; }
+    public ImageSource BackgroundImageSource { get; set; }
+    public IList<ToolbarItem> ToolbarItems { get; }
+    public bool IsBusy { get; set; }
+    public INavigation Navigation { get; }
+
+    public event EventHandler Appearing;
+    public event EventHandler Disappearing;
+
+    public Task DisplayAlert(string title, string message, string cancel)
+    {
+        return Alert.Show(title, message, new[] { cancel });
+    }
+
+    public Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
+    {
+        return Alert.Show(title, message, new[] { accept, cancel }).ContinueWith(t => t.Result == accept, TaskContinuationOptions.ExecuteSynchronously);
+    }
+
+    public Task<string> DisplayActionSheet(string title, string cancel, string destruction, params string[] buttons)
+    {
+        var all = buttons.Append(destruction).Append(cancel).Where(b => b != null);
+        return Alert.Show(title, null, all.ToArray());
+    }
+
+    public void SendAppearing()
+    {
+        if (hasAppeared)
+            return;
+        hasAppeared = true;
+        OnAppearing();
+        Appearing?.Invoke(this, EventArgs.Empty);
+        ShownChild?.SendAppearing();
+    }
+
+    public void SendDisappearing()
+    {
+        if (!hasAppeared)
+            return;
+        hasAppeared = false;
+        ShownChild?.SendDisappearing();
+        OnDisappearing();
+        Disappearing?.Invoke(this, EventArgs.Empty);
+    }
+
+    public bool SendBackButtonPressed()
+    {
+        return OnBackButtonPressed();
+    }
+
+    internal bool HasAppeared => hasAppeared;
+
+    // The page shown inside this one (a NavigationPage's or TabbedPage's current page).
+    internal virtual Page ShownChild => null;
+
+    protected virtual void OnAppearing()
+    {
+    }
+
+    protected virtual void OnDisappearing()
+    {
+    }
+
+    // A modal page closes on back; any other page leaves it to the platform.
+    protected virtual bool OnBackButtonPressed()
+    {
+        var application = Application.Current;
+        if (application == null || !application.ModalPages.Contains(this))
+            return false;
+        Navigation.PopModalAsync();
+        return true;
+    }
+}
+
+public class ContentPage : Page
+{
+    View content;
+
+    public View Content
+    {
+        get => content;
+        set
+        {
+            RemoveLogicalChild(content);
+            content = value;
+            AddLogicalChild(value);
+            OnPropertyChanged();
+        }
+    }
+
+    public override IEnumerable<Element> GetVisualChildren()
+    {
+        return content == null ? Enumerable.Empty<Element>() : new[] { content };
+    }
+}
+
+public interface INavigation
+{
+    IReadOnlyList<Page> NavigationStack { get; }
+    IReadOnlyList<Page> ModalStack { get; }
+    Task PushAsync(Page page);
+    Task PushAsync(Page page, bool animated);
+    Task<Page> PopAsync();
+    Task<Page> PopAsync(bool animated);
+    Task PushModalAsync(Page page);
+    Task<Page> PopModalAsync();
+}
+
+// A page's Navigation: the stack of the NavigationPage it is in, and the application's modal stack.
+sealed class NavigationProxy : INavigation
+{
+    readonly Page page;
+
+    public NavigationProxy(Page page)
+    {
+        this.page = page;
+    }
+
+    NavigationPage NavigationPage
+    {
+        get
+        {
+            for (Element e = page; e != null; e = e.Parent)
+            {
+                if (e is NavigationPage navigationPage)
+                    return navigationPage;
+            }
+            return null;
+        }
+    }
+
+    NavigationPage Required => NavigationPage ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+
+    public IReadOnlyList<Page> NavigationStack => NavigationPage?.NavigationStack ?? Array.Empty<Page>();
+    public IReadOnlyList<Page> ModalStack => Application.Current?.ModalPages ?? (IReadOnlyList<Page>)Array.Empty<Page>();
+
+    public Task PushAsync(Page page) => Required.PushAsync(page);
+    public Task PushAsync(Page page, bool animated) => Required.PushAsync(page, animated);
+    public Task<Page> PopAsync() => Required.PopAsync();
+    public Task<Page> PopAsync(bool animated) => Required.PopAsync(animated);
+    public Task PushModalAsync(Page page) => Application.Current.PushModal(page);
+    public Task<Page> PopModalAsync() => Application.Current.PopModal();
+}
+
+public class NavigationPage : Page
+{
+    readonly List<Page> stack = new();
+
+    public NavigationPage(Page root)
+    {
+        stack.Add(root);
+        AddLogicalChild(root);
+    }
+
+    public IReadOnlyList<Page> NavigationStack => stack;
+    public Page CurrentPage => stack[^1];
+
+    internal override Page ShownChild => CurrentPage;
+
+    public Task PushAsync(Page page)
+    {
+        return PushAsync(page, true);
+    }
+
+    public Task PushAsync(Page page, bool animated)
+    {
+        var shown = HasAppeared;
+        if (shown)
+            CurrentPage.SendDisappearing();
+        stack.Add(page);
+        AddLogicalChild(page);
+        OnPropertyChanged(nameof(CurrentPage));
+        if (shown)
+            page.SendAppearing();
+        return Task.CompletedTask;
+    }
+
+    public Task<Page> PopAsync()
+    {
+        return PopAsync(true);
+    }
+
+    public Task<Page> PopAsync(bool animated)
+    {
+        if (stack.Count == 1)
+            return Task.FromResult<Page>(null);
+        var page = CurrentPage;
+        var shown = HasAppeared;
+        if (shown)
+            page.SendDisappearing();
+        stack.RemoveAt(stack.Count - 1);
+        RemoveLogicalChild(page);
+        OnPropertyChanged(nameof(CurrentPage));
+        if (shown)
+            CurrentPage.SendAppearing();
+        return Task.FromResult(page);
+    }
+
+    // Back goes first to the current page, then pops it.
+    protected override bool OnBackButtonPressed()
+    {
+        if (CurrentPage.SendBackButtonPressed())
+            return true;
+        if (stack.Count > 1)
+        {
+            PopAsync();
+            return true;
+        }
+        return base.OnBackButtonPressed();
+    }
+
+    public override IEnumerable<Element> GetVisualChildren()
+    {
+        return new[] { CurrentPage };
+    }
+}
+
+public class TabbedPage : Page
+{
+    static readonly BindableProperty SelectedItemProperty = BindableProperty.Create<object>("SelectedItem",
+        propertyChanged: (b, o, n) => ((TabbedPage)b).CurrentPage = n as Page);
+    Page currentPage;
+
+    public TabbedPage()
+    {
+        Children = new ElementCollection<Page>(this, OnChildrenChanged);
+    }
+
+    public IList<Page> Children { get; }
+    public Color BarBackgroundColor { get; set; }
+    public Color SelectedTabColor { get; set; }
+    public Color UnselectedTabColor { get; set; }
+    public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+
+    public Page CurrentPage
+    {
+        get => currentPage;
+        set
+        {
+            if (currentPage == value)
+                return;
+            var shown = HasAppeared;
+            if (shown)
+                currentPage?.SendDisappearing();
+            OnPropertyChanging();
+            currentPage = value;
+            OnPropertyChanged();
+            SelectedItem = value;
+            CurrentPageChanged?.Invoke(this, EventArgs.Empty);
+            if (shown)
+                value?.SendAppearing();
+        }
+    }
+
+    public event EventHandler CurrentPageChanged;
+
+    internal override Page ShownChild => currentPage;
+
+    public IPlatformElementConfiguration<T, TabbedPage> On<T>() where T : IConfigPlatform
+    {
+        return new PlatformElementConfiguration<T, TabbedPage>(this);
+    }
+
+    // Back goes to the current tab first.
+    protected override bool OnBackButtonPressed()
+    {
+        if (currentPage != null && currentPage.SendBackButtonPressed())
+            return true;
+        return base.OnBackButtonPressed();
+    }
+
+    public override IEnumerable<Element> GetVisualChildren()
+    {
+        return currentPage == null ? Enumerable.Empty<Element>() : new[] { currentPage };
+    }
+
+    void OnChildrenChanged()
+    {
+        if (currentPage == null || !Children.Contains(currentPage))
+            CurrentPage = Children.FirstOrDefault();
+    }
+}
+
+public enum ToolbarItemOrder
+{
+    Default,
+    Primary
+}
+
+public class MenuItem : Element
+{
+    public string Text { get; set; }
+    public ImageSource IconImageSource { get; set; }
+    public ICommand Command { get; set; }
+
+    public event EventHandler Clicked;
+
+    public void Activate()
+    {
+        Command?.Execute(null);
+        Clicked?.Invoke(this, EventArgs.Empty);
+    }
+}
+
+public class ToolbarItem : MenuItem
+{
+    public ToolbarItem()
+    {
+    }
+
+    public ToolbarItem(string name, string icon, Action activated, ToolbarItemOrder order = ToolbarItemOrder.Default, int priority = 0)
+    {
+        Text = name;
+        IconImageSource = icon;
+        Clicked += (s, e) => activated();
+        Order = order;
+    }
+
+    public ToolbarItemOrder Order { get; set; }
+}
