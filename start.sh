@@ -8,6 +8,6 @@ dotnet build stubs/Server/Server.csproj -v q -nologo >/dev/null
 dotnet stubs/Server/bin/Debug/net10.0/Server.dll --urls "http://127.0.0.1:$port" >&2 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
-until curl -s -o /dev/null "http://127.0.0.1:$port/"; do sleep 0.2; done
+until (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null; do sleep 0.2; done
 export SYMERIA_API_URL="http://127.0.0.1:$port/qsrmobileapi/" SYMERIA_CHAT_URL="http://127.0.0.1:$port/rest/ws/"
 dotnet stubs/Phone/bin/Debug/net10.0/Phone.dll "$@"
