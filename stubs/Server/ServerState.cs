@@ -12,6 +12,7 @@ namespace SymeRia.Server
         public bool ShowAppReview;
         public string DatabaseServerName;
         public int TokenMinutes = 1440;
+        public string TokenSecret;
         public Company Company;
         public List<Unit> Units = new List<Unit>();
         public List<Job> Jobs = new List<Job>();
@@ -29,8 +30,6 @@ namespace SymeRia.Server
         public DateTime WeekStart;
         public Dictionary<string, (string Code, DateTime Expires)> Codes = new Dictionary<string, (string, DateTime)>();
         public string LastSmsPhone, LastSmsCode;
-        public Dictionary<string, Session> AccessTokens = new Dictionary<string, Session>();
-        public Dictionary<string, string> RefreshTokens = new Dictionary<string, string>();
         public Dictionary<string, ChatUser> ChatUsers = new Dictionary<string, ChatUser>();
         public Dictionary<string, string> ChatSessions = new Dictionary<string, string>();
         public List<JObject> Reactions = new List<JObject>(), Feedback = new List<JObject>(), NotificationSettings = new List<JObject>(), PushTokens = new List<JObject>();
@@ -160,6 +159,4 @@ namespace SymeRia.Server
     }
 
     public class ChatUser { public string userId, displayName; public List<string> DeviceKeys = new List<string>(); }
-
-    public class Session { public string Phone, RefreshToken; public DateTime Expires; }
 }

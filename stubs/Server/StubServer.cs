@@ -1,6 +1,7 @@
 // Stand-in for the scheduling API server (paths under /qsrmobileapi/) and the chat service (paths under /rest/ws/):
 // every call the app makes, answered from the in-memory ServerState. JSON in and out with Newtonsoft, as the app reads it.
 using System.Globalization;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.WebUtilities;
@@ -36,12 +37,13 @@ namespace SymeRia.Server
                     if (path.StartsWith("/qsrmobileapi/", StringComparison.OrdinalIgnoreCase) && !Anonymous.Any(a => path.Substring(14).StartsWith(a, StringComparison.OrdinalIgnoreCase)))
                     {
                         var auth = c.Request.Headers.Authorization.ToString();
-                        if (!auth.StartsWith("Bearer ") || !st.AccessTokens.TryGetValue(auth.Substring(7).Trim(), out var session) || session.Expires < DateTime.Now)
+                        var me = auth.StartsWith("Bearer ") ? ByPhone(st, TokenPhone(st, "access", auth.Substring(7).Trim())) : null;
+                        if (me == null)
                         {
                             c.Response.StatusCode = 401;
                             return;
                         }
-                        c.Items["me"] = st.Employees.First(e => e.Phone == session.Phone);
+                        c.Items["me"] = me;
                     }
                     await next();
                 }
@@ -82,20 +84,16 @@ namespace SymeRia.Server
                         phone = user;
                     }
                 }
-                else if (Str(f, "grant_type") == "refresh_token" && st.RefreshTokens.Remove(Str(f, "refresh_token") ?? "", out var owner))
+                else if (Str(f, "grant_type") == "refresh_token")
                 {
-                    foreach (var old in st.AccessTokens.Where(t => t.Value.RefreshToken == Str(f, "refresh_token")).Select(t => t.Key).ToList())
-                        st.AccessTokens.Remove(old);
-                    phone = owner;
+                    phone = TokenPhone(st, "refresh", Str(f, "refresh_token"));
                 }
                 if (phone == null)
                     return Results.Text("{\"error\":\"invalid_grant\"}", "application/json", statusCode: 400);
 
-                var session = new Session { Phone = phone, RefreshToken = NewKey(), Expires = Now().AddMinutes(st.TokenMinutes) };
-                var access = NewKey();
-                st.AccessTokens[access] = session;
-                st.RefreshTokens[session.RefreshToken] = phone;
-                return Json(new { AccessToken = access, session.RefreshToken, ServerName = st.DatabaseServerName, session.Expires });
+                // A refresh token outlives the access token (90 days), as the real API's do.
+                var expires = Now().AddMinutes(st.TokenMinutes);
+                return Json(new { AccessToken = Token(st, "access", phone, expires), RefreshToken = Token(st, "refresh", phone, Now().AddDays(90)), ServerName = st.DatabaseServerName, Expires = expires });
             });
 
             q.MapPost("api/push/token", async (HttpContext c) => { st.PushTokens.Add(Stamp(await Body(c.Request), Me(c))); return Json(true); });
@@ -530,6 +528,21 @@ namespace SymeRia.Server
         static DateTime Now() => new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
         static long Millis(DateTime utc) => new DateTimeOffset(utc).ToUnixTimeMilliseconds();
         static string NewKey() => Guid.NewGuid().ToString("N");
+
+        // A token the server checks without keeping it, so it outlives a restart: "kind:phone:expiry ticks:signature",
+        // the signature being the HMAC-SHA256 of the rest keyed by the data's TokenSecret.
+        static string Token(ServerState st, string kind, string phone, DateTime expires)
+        {
+            var claims = $"{kind}:{phone}:{expires.Ticks}";
+            return claims + ":" + Convert.ToHexString(HMACSHA256.HashData(Encoding.UTF8.GetBytes(st.TokenSecret), Encoding.UTF8.GetBytes(claims)));
+        }
+
+        // The phone a token of that kind was issued to, if it is signed with the secret and not expired; else null.
+        static string TokenPhone(ServerState st, string kind, string token)
+        {
+            var parts = (token ?? "").Split(':');
+            return parts.Length == 4 && long.TryParse(parts[2], out var ticks) && ticks > DateTime.Now.Ticks && Token(st, kind, parts[1], new DateTime(ticks)) == token ? parts[1] : null;
+        }
         static string Span(DateTime start, DateTime end) => start.ToString("h:mm tt", Inv) + " - " + end.ToString("h:mm tt", Inv);
 
         static string FromBase64(string s)
