@@ -27,6 +27,11 @@ public sealed class CommandRunner : IDisposable
         ui.Post(_ =>
         {
             PhoneDevice.Init(dataFolder, ui);
+            // A new start has no popups left over from the app run before it in this process (the popup stack is static).
+            if (MopupService.Instance.PopupStack.Count > 0)
+            {
+                MopupService.Instance.PopAllAsync(false);
+            }
             app = SymeRia.MauiProgram.CreateMauiApp().CreateApplication();
             app.MainPage.SendAppearing();
             app.SendStart();

@@ -543,6 +543,7 @@ namespace SymeRia.Server
             var parts = (token ?? "").Split(':');
             return parts.Length == 4 && long.TryParse(parts[2], out var ticks) && ticks > DateTime.Now.Ticks && Token(st, kind, parts[1], new DateTime(ticks)) == token ? parts[1] : null;
         }
+
         static string Span(DateTime start, DateTime end) => start.ToString("h:mm tt", Inv) + " - " + end.ToString("h:mm tt", Inv);
 
         static string FromBase64(string s)
