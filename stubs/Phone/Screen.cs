@@ -1,6 +1,8 @@
 // Stand-in for the phone itself (Android and MAUI's renderer): part of the phone host.
 using System.Globalization;
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 
@@ -15,9 +17,9 @@ public sealed class ScreenControl
     public object Owner;    // the TabbedPage of a tab, the ListView of a row
 }
 
-// Writes the screen as text: page title, tabs, toolbar, then the visible views in display order; an open popup over
-// its page, open alerts, and the addresses the app asked to open. Only the top layer's controls get numbers (none
-// while an alert is open: it is answered first).
+// Writes the screen as text: page title, tabs and their bar colour, toolbar, then the visible views in display order;
+// an open popup over its page, open alerts, and the addresses the app asked to open. Only the top layer's controls get
+// numbers (none while an alert is open: it is answered first).
 public sealed class Screen
 {
     public readonly List<ScreenControl> Controls = new List<ScreenControl>();
@@ -63,6 +65,10 @@ public sealed class Screen
         {
             text.Append("tabs: ").Append(string.Join(" | ", tabbed.Children.Select(child =>
                 Numbered(Number(child, child.Title, tabbed), (child == tabbed.CurrentPage ? "*" : "") + child.Title)))).Append('\n');
+            if (tabbed.BarBackgroundColor != null)
+            {
+                text.Append("tab bar: ").Append(tabbed.BarBackgroundColor.ToHex()).Append('\n');
+            }
         }
 
         var toolbar = path.SelectMany(p => p.ToolbarItems).ToList();
@@ -197,6 +203,15 @@ public sealed class Screen
                 return;
             case WebView web:
                 Add(lines, 0, "web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource ? "(html)" : ""));
+                if (web.Source is HtmlWebViewSource html)
+                {
+                    // The page's text, a line per <br> or paragraph, as the web view shows it.
+                    var shown = Regex.Replace(Regex.Replace(html.Html ?? "", @"<br\s*/?>|</p>", "\n", RegexOptions.IgnoreCase), "<[^>]*>", "");
+                    foreach (var part in WebUtility.HtmlDecode(shown).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                    {
+                        Add(lines, 0, part);
+                    }
+                }
                 return;
         }
 
