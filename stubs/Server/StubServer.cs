@@ -187,10 +187,12 @@ namespace SymeRia.Server
             // ---- Shift trading ----
             q.MapPost("api/scheduler/postshift", async (HttpContext c) =>
             {
-                var s = FindShift(st, await Body(c.Request));
+                var b = await Body(c.Request);
+                var s = FindShift(st, b);
                 if (s == null || s.Off || !Mine(Me(c), s.UnitID, s.EmployeeID) || st.Unit(s.UnitID).DisableShiftTrade)
                     return Json(false);
                 s.Posted = true;
+                s.Comments = Str(b, "Comments");
                 return Json(true);
             });
 

@@ -221,7 +221,7 @@ public class RequestingPage : ContentPage
 
                 ai.IsVisible = false;
 
-                if(MopupService.Instance.PopupStack.Any())
+                if(Navigation.NavigationStack.Count > 0)
                 {
                     await Navigation.PopAsync();
                 }

@@ -104,6 +104,7 @@ namespace ZalraTia.Pages
         private async void BtnSubmit_Clicked(object? sender, EventArgs e)
         {
             App.IsShiftChanged = true;
+            model.Comments = editorComment.Text;
             var serviceResult1 = await ServiceController.PostEmployeeShift<bool>(this, model);
             if (serviceResult1.IsOK && serviceResult1.Result)
             {
