@@ -27,10 +27,14 @@ public sealed class CommandRunner : IDisposable
         ui.Post(_ =>
         {
             PhoneDevice.Init(dataFolder, ui);
-            // A new start has no popups left over from the app run before it in this process (the popup stack is static).
+            // A new start has no popups or alerts left over from the app run before it in this process (both are static).
             if (MopupService.Instance.PopupStack.Count > 0)
             {
                 MopupService.Instance.PopAllAsync(false);
+            }
+            foreach (var alert in Alert.Open)
+            {
+                alert.Answer(null);
             }
             app = SymeRia.MauiProgram.CreateMauiApp().CreateApplication();
             app.MainPage.SendAppearing();
