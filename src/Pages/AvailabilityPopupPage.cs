@@ -138,7 +138,7 @@ namespace SymeRia.Pages
                 else //start an hour after EndTime (e.g. if EndTime had already been set); end a single hour after that
                 {
                     this.tpStartTime.Time = ((this.model.EndTime.Add(new TimeSpan(1, 0, 0)).Hours == 0 ? new TimeSpan(0, 0, 0) : this.model.EndTime.Add(new TimeSpan(1, 0, 0))));
-                    this.tpEndTime.Time = ((this.model.EndTime.Add(new TimeSpan(2, 0, 0)).Hours == 0 ? new TimeSpan(0, 0, 0) : this.model.EndTime.Add(new TimeSpan(2, 0, 0))));
+                    this.tpEndTime.Time = ((this.model.EndTime.Add(new TimeSpan(2, 0, 0)).Hours == 0 ? new TimeSpan(0, 0, 0) : TimeSpan.FromTicks(this.model.EndTime.Add(new TimeSpan(2, 0, 0)).Ticks % TimeSpan.TicksPerDay)));
                 }
             }
 

@@ -218,9 +218,9 @@ public class DatePicker : View
         (b, o, n) => ((DatePicker)b).DateSelected?.Invoke(b, new DateChangedEventArgs((DateTime)n)),
         (b, v) => ((DatePicker)b).Clamp(((DateTime)v).Date));
     static readonly BindableProperty MinimumDateProperty = BindableProperty.Create("MinimumDate", new DateTime(1900, 1, 1),
-        propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date);
+        propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date, coerceValue: (b, v) => ((DateTime)v).Date);
     static readonly BindableProperty MaximumDateProperty = BindableProperty.Create("MaximumDate", new DateTime(2100, 12, 31),
-        propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date);
+        propertyChanged: (b, o, n) => ((DatePicker)b).Date = ((DatePicker)b).Date, coerceValue: (b, v) => ((DateTime)v).Date);
 
     public DateTime Date { get => (DateTime)GetValue(DateProperty); set => SetValue(DateProperty, value); }
     public DateTime MinimumDate { get => (DateTime)GetValue(MinimumDateProperty); set => SetValue(MinimumDateProperty, value); }
