@@ -128,7 +128,8 @@ public class ListView : View
     // Group headers (BindingContext the group) and rows (BindingContext the item) in the order shown.
     public IReadOnlyList<Cell> RealizedCells => cells;
 
-    // The item (or group) the list was last scrolled to; the list is shown from there.
+    // The group (or item) the list was last scrolled to; the list is shown from there (a group from its header, which
+    // stays in view above its first item on a phone).
     public object ScrolledTo { get; private set; }
 
     public event EventHandler<ItemTappedEventArgs> ItemTapped;
@@ -136,7 +137,7 @@ public class ListView : View
 
     public void ScrollTo(object item, object group, ScrollToPosition position, bool animated)
     {
-        ScrolledTo = item ?? group;
+        ScrolledTo = group ?? item;
         OnPropertyChanged(nameof(ScrolledTo));
     }
 
