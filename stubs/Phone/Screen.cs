@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Mopups.Services;
 
@@ -136,6 +137,13 @@ public sealed class Screen
 
     static string Source(ImageSource source) => source is FileImageSource file ? file.File : source?.ToString();
 
+    // HTML's text, a line per <br> or paragraph, as a web view or an HTML label shows it.
+    static IEnumerable<string> HtmlLines(string html)
+    {
+        var shown = Regex.Replace(Regex.Replace(html ?? "", @"<br\s*/?>|</p>", "\n", RegexOptions.IgnoreCase), "<[^>]*>", "");
+        return WebUtility.HtmlDecode(shown).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+    }
+
     static bool Tappable(Element element) => element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
     void Add(List<Line> lines, int number, string line) => lines.Add(new Line(Numbered(number, line), number > 0));
@@ -185,7 +193,7 @@ public sealed class Screen
             case Label label:
                 if (!string.IsNullOrWhiteSpace(label.Text))
                 {
-                    Add(lines, tap ? Number(label, label.Text) : 0, label.Text);
+                    Add(lines, tap ? Number(label, label.Text) : 0, label.TextType == TextType.Html ? string.Join("\n", HtmlLines(label.Text)) : label.Text);
                 }
                 return;
             case Image image:
@@ -205,9 +213,7 @@ public sealed class Screen
                 Add(lines, 0, "web: " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource ? "(html)" : ""));
                 if (web.Source is HtmlWebViewSource html)
                 {
-                    // The page's text, a line per <br> or paragraph, as the web view shows it.
-                    var shown = Regex.Replace(Regex.Replace(html.Html ?? "", @"<br\s*/?>|</p>", "\n", RegexOptions.IgnoreCase), "<[^>]*>", "");
-                    foreach (var part in WebUtility.HtmlDecode(shown).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                    foreach (var part in HtmlLines(html.Html))
                     {
                         Add(lines, 0, part);
                     }
