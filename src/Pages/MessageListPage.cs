@@ -7,7 +7,6 @@ using SymeRia.Services;
 namespace SymeRia.Pages;
 public class MessageListPage : ContentPage
 {
-    bool isCallingAPI = false;
     ObservableCollection<Grouping<string, MessageModel>> groupedMessage = new ObservableCollection<Grouping<string, MessageModel>>();
     ListView messageListView;
     CustomActivityIndicator loadingIndicator = new CustomActivityIndicator()
@@ -15,14 +14,6 @@ public class MessageListPage : ContentPage
         IsVisible = false,
         IsRunning = true,
         Color = CustomColor.blue_400.ToFormsColor()
-    };
-    Label lblNoMessage = new Label()
-    {
-        TextColor = Colors.Black,
-        Text = "No messages",
-        FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label)),
-        HorizontalOptions = LayoutOptions.Center,
-        IsVisible = false
     };
 
     public MessageListPage()
@@ -74,26 +65,16 @@ public class MessageListPage : ContentPage
             Padding = App.PagePadding,
             VerticalOptions = LayoutOptions.FillAndExpand,
             HorizontalOptions = LayoutOptions.FillAndExpand,
-            Children = { loadingIndicator, lblNoMessage, messageListView }
+            Children = { loadingIndicator, messageListView }
         };
     }
 
     private async void MessageListView_ItemTapped(object sender, ItemTappedEventArgs e)
     {
-        var message = e.Item as MessageModel;
-        messageListView.SelectedItem = null;
-        if (message == null)
-        {
-            return;
-        }
-
+        var message = (MessageModel)e.Item;
         if (message.New == "Y")
         {
-            var dResult = await ServiceController.MarkMessageAsRead<string>(this, message);
-            if (dResult.IsOK)
-            {
-                message.New = "N";
-            }
+            await ServiceController.MarkMessageAsRead<string>(this, message);
         }
 
         await Navigation.PushAsync(new MessagePage(message));
@@ -102,39 +83,19 @@ public class MessageListPage : ContentPage
     protected async override void OnAppearing()
     {
         base.OnAppearing();
-
-        if (isCallingAPI)
-        {
-            return;
-        }
-        isCallingAPI = true;
         loadingIndicator.IsVisible = true;
 
+        // The server sends the messages grouped by day, newest first.
         var dResult = await ServiceController.GetMessage<List<MessageDayModel>>(this);
         if (dResult.IsOK)
         {
-            var messageList = new List<MessageModel>();
-            if (dResult.Result != null)
-            {
-                foreach (var day in dResult.Result)
-                {
-                    if (day.messages != null)
-                    {
-                        messageList.AddRange(day.messages);
-                    }
-                }
-            }
-
             groupedMessage.Clear();
-            var sortedMessageItems = messageList.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).GroupBy(i => i.SentDate.Date);
-            foreach (var group in sortedMessageItems)
+            foreach (var day in dResult.Result)
             {
-                groupedMessage.Add(new Grouping<string, MessageModel>(group.Key.ToString("D"), group.ToList()));
+                groupedMessage.Add(new Grouping<string, MessageModel>(day.messages[0].SentDate.ToString("D"), day.messages));
             }
-            lblNoMessage.IsVisible = groupedMessage.Count == 0;
         }
 
-        loadingIndicator.IsVisible = IsBusy = false;
-        isCallingAPI = false;
+        loadingIndicator.IsVisible = false;
     }
 }
