@@ -121,14 +121,10 @@ namespace SymeRia
                 var serviceInfoList = await SecureStorage.GetAsync("serviceInfoList");
                 if (!string.IsNullOrEmpty(serviceInfoList))
                 {
-                    var list = JsonConvert.DeserializeObject<List<ServiceInfoModel>>(serviceInfoList);
-                    if (list != null && list.Count > 0)
+                    Constant.ApiUrlByDatabaseServerName.Clear();
+                    foreach (ServiceInfoModel item in JsonConvert.DeserializeObject<List<ServiceInfoModel>>(serviceInfoList))
                     {
-                        Constant.ApiUrlByDatabaseServerName.Clear();
-                        foreach (ServiceInfoModel item in list)
-                        {
-                            Constant.ApiUrlByDatabaseServerName[item.DatabaseServerName] = item.ApiUrl;
-                        }
+                        Constant.ApiUrlByDatabaseServerName[item.DatabaseServerName] = item.ApiUrl;
                     }
                 }
             }
@@ -144,11 +140,6 @@ namespace SymeRia
         public static async Task<int> GetUnreadChatMessage(string cellPhone, string employeeName)
         {
             int unreadCount = 0;
-
-            if (string.IsNullOrEmpty(cellPhone))
-            {
-                return unreadCount;
-            }
 
             try
             {
