@@ -1,18 +1,19 @@
 using CommunityToolkit.Maui.Markup;
 using Mopups.Hosting;
 
-namespace SymeRia;
-
-public static class MauiProgram
+namespace SymeRia
 {
-    public static MauiApp CreateMauiApp()
+    public static class MauiProgram
     {
-        var builder = MauiApp.CreateBuilder();
-        builder
-            .UseMauiApp<App>()
-            .ConfigureMopups()
-            .UseMauiCommunityToolkitMarkup();
+        public static MauiApp CreateMauiApp()
+        {
+            var builder = MauiApp.CreateBuilder();
+            builder
+                .UseMauiApp<App>()
+                .ConfigureMopups()
+                .UseMauiCommunityToolkitMarkup();
 
-        return builder.Build();
+            return builder.Build();
+        }
     }
 }
