@@ -100,8 +100,9 @@ namespace SymeRia.Tests
             Assert.DoesNotContain("New message", Restart());
         }
 
+        // The feedback popup's sending is tested from the Settings tab (MessageSettingsTests).
         [Fact]
-        public void NotReallyPostsTheDislikeAndSendsFeedbackOnlyWithAValidEmail()
+        public void NotReallyPostsTheDislikeAndRefusesFeedbackWithAnInvalidEmail()
         {
             var screen = FifthDayOfUse();
             Assert.Contains("-- alert: Review --\nDo you love having your schedule with you all the time?\nanswer: Not really | Yes I do", screen);
@@ -111,12 +112,6 @@ namespace SymeRia.Tests
             screen = Run("type 1 carla.example.com", "type 2 More colours please", "tap Send");
             Assert.Contains("Please enter a VALID email address", screen);
             Assert.Empty(State.Feedback);
-
-            screen = Run("type 1 carla@example.com", "tap Send");
-            Assert.Contains("-- alert: Success --", screen);
-            Assert.Equal("carla@example.com", (string)State.Feedback.Single()["Email"]);
-            Assert.Equal("More colours please", (string)State.Feedback.Single()["Message"]);
-            Assert.DoesNotContain("-- popup --", Run("answer OK"));
         }
 
         [Fact]
