@@ -23,7 +23,6 @@ namespace SymeRia.Server
         public List<RequestOff> RequestsOff = new List<RequestOff>();
         public List<Message> Messages = new List<Message>();
         public List<AvailabilitySet> Availability = new List<AvailabilitySet>();
-        public List<AvailabilityFill> AvailabilityFill = new List<AvailabilityFill>();
         public List<ChatGroup> ChatGroups = new List<ChatGroup>();
 
         // Filled while running.
@@ -146,8 +145,6 @@ namespace SymeRia.Server
     }
 
     public class AvailabilityRow { public string DOW, Available, Start, End, Comments; public int SelectedIndex = -1; }
-
-    public class AvailabilityFill { public string Description, SortOrder, StartTime, EndTime; }
 
     public class ChatGroup
     {

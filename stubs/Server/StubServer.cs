@@ -16,7 +16,7 @@ namespace SymeRia.Server
 
         static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Unspecified };
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly string[] Anonymous = { "token", "api/users/appinfo/", "api/demo/externallink/", "api/scheduler/checkcompany", "api/scheduler/checkphonenumber", "api/scheduler/serviceinfolist", "api/scheduler/callphonenumber" };
+        static readonly string[] Anonymous = { "token", "api/users/appinfo/", "api/demo/externallink/", "api/scheduler/checkcompany", "api/scheduler/checkphonenumber", "api/scheduler/serviceinfolist" };
 
         public static WebApplication Build(string[] args, string dataFile = null)
         {
@@ -67,8 +67,20 @@ namespace SymeRia.Server
                 return e == null ? Results.Text("Phone number not registered", statusCode: 400) : Json(e.Units.Select(m => st.Unit(m.UnitID).UnitName).ToList());
             });
 
-            q.MapPost("api/scheduler/checkphonenumber", async Task<IResult> (HttpContext c) => SendCode(c, st, await Body(c.Request), "SMS"));
-            q.MapPost("api/scheduler/callphonenumber", async Task<IResult> (HttpContext c) => SendCode(c, st, await Body(c.Request), "Call"));
+            // Makes the 4-digit login code for the phone; the SMS gateway is not rebuilt, so the text goes to the console.
+            q.MapPost("api/scheduler/checkphonenumber", async (HttpContext c) =>
+            {
+                var e = ByPhone(st, Str(await Body(c.Request), "PhoneNumber"));
+                if (e == null)
+                    return Results.Text("Phone number not registered", statusCode: 400);
+                var code = Random.Shared.Next(1000, 10000).ToString();
+                st.Codes[e.Phone] = (code, DateTime.Now.AddMinutes(10));
+                st.LastSmsPhone = e.Phone;
+                st.LastSmsCode = code;
+                Console.WriteLine($"SMS to {e.Phone}: {code}");
+                return Json(ServiceInfo(c, st));
+            });
+
             q.MapPost("api/scheduler/serviceinfolist", (HttpContext c) => Json(new[] { ServiceInfo(c, st) }));
 
             q.MapPost("token", async (HttpContext c) =>
@@ -100,20 +112,6 @@ namespace SymeRia.Server
 
             // ---- Employee, units, settings ----
             q.MapGet("api/scheduler/unit", (HttpContext c) => Json(Me(c).Units.Select(m => new { st.Unit(m.UnitID).UnitName, m.UnitID, st.Company.CompanyID, m.EmployeeID }).ToList()));
-
-            q.MapGet("api/scheduler/employeeinfo", (HttpContext c) => Json(Me(c).Units.Select(m =>
-            {
-                var r = Who(st, Me(c), st.Unit(m.UnitID), m.EmployeeID);
-                r["FirstName"] = Me(c).FirstName;
-                r["LastName"] = Me(c).LastName;
-                return r;
-            }).ToList()));
-
-            q.MapGet("api/setting/getsettinginfo", (HttpContext c) => Json(Me(c).Units.Select(m => st.Unit(m.UnitID)).Select(u => new
-            {
-                st.Company.CompanyID, u.UnitID, u.UnitName, u.AllowChat, u.RequestOffEnabled, u.MaxRequestOffDays, u.AvailabilityEnabled,
-                u.DisableShiftTrade, u.DisableViewOtherSchedules, u.DisableRequestToWork, FirstHourOfDay = st.Company.FirstHourOfDay, FirstDayOfWeek = st.Company.FirstDayOfWeek.ToString()
-            }).ToList()));
 
             q.MapGet("api/scheduler/firstdayofweek/{date}", (string date) => Json(st.FirstDayOfWeek(PathDate(date))));
             q.MapGet("api/scheduler/firsthourofday", () => Json(st.Company.FirstHourOfDay));
@@ -320,8 +318,6 @@ namespace SymeRia.Server
             q.MapGet("api/scheduler/getmessage", (HttpContext c) => Json(MyMessages(st, Me(c)).OrderByDescending(m => m.SentAt).GroupBy(m => m.SentAt.Date)
                 .Select(g => new { messages = g.Select(m => Msg(st, m)).ToList() }).ToList()));
 
-            q.MapGet("api/scheduler/getunreadcount", (HttpContext c) => Json(MyMessages(st, Me(c)).Count(m => m.New == "Y")));
-
             q.MapPost("api/scheduler/markmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), new[] { await Body(c.Request) })));
             q.MapPost("api/scheduler/markmassmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), Items(await Body(c.Request)))));
 
@@ -393,8 +389,6 @@ namespace SymeRia.Server
             q.MapGet("api/scheduler/getpendingavailability/{companyID}/{unitID}/{employeeID}", (short companyID, short unitID, int employeeID) =>
                 Json(AvailRows(st, st.Availability.FirstOrDefault(a => a.UnitID == unitID && a.EmployeeID == employeeID && a.Pending))));
 
-            q.MapGet("api/scheduler/availabilityfilllist/{companyID}/{unitID}/{employeeID}", (short companyID, short unitID, int employeeID) => Json(st.AvailabilityFill));
-
             // Stored as the pending change request, replacing an older pending one.
             q.MapPost("api/scheduler/postemployeeavailability", async (HttpContext c) =>
             {
@@ -441,16 +435,6 @@ namespace SymeRia.Server
                     return Results.Text("{\"status\":\"error\",\"response\":\"UNAUTHORIZED\"}", "application/json", statusCode: 401);
                 user.displayName = Str(await Body(c.Request), "displayName");
                 return Json(new { status = "success", generatedAt = Millis(DateTime.UtcNow), response = "success" });
-            });
-
-            chat.MapPost("user/v2/detail", async (HttpContext c) =>
-            {
-                var ids = (V(await Body(c.Request), "userIdList") as JArray)?.Select(x => (string)x).ToList() ?? new List<string>();
-                return Json(new
-                {
-                    status = "success", generatedAt = Millis(DateTime.UtcNow),
-                    response = ids.Where(st.ChatUsers.ContainsKey).Select(i => new { userId = i, st.ChatUsers[i].displayName, connected = false }).ToList()
-                });
             });
 
             chat.MapGet("group/filter", (HttpContext c) =>
@@ -567,20 +551,6 @@ namespace SymeRia.Server
         static IEnumerable<RequestOff> MyRequestsOff(ServerState st, Employee me) => st.RequestsOff.Where(r => Mine(me, r.UnitID, r.EmployeeID));
         static IEnumerable<Message> MyMessages(ServerState st, Employee me) => st.Messages.Where(m => Mine(me, m.UnitID, m.EmployeeID));
         static object ServiceInfo(HttpContext c, ServerState st) => new { ApiUrl = $"{c.Request.Scheme}://{c.Request.Host}{c.Request.PathBase}/qsrmobileapi/", st.DatabaseServerName };
-
-        // Makes the 4-digit login code for the phone; the SMS gateway is not rebuilt, so the text goes to the console.
-        static IResult SendCode(HttpContext c, ServerState st, JToken body, string how)
-        {
-            var e = ByPhone(st, Str(body, "PhoneNumber"));
-            if (e == null)
-                return Results.Text("Phone number not registered", statusCode: 400);
-            var code = Random.Shared.Next(1000, 10000).ToString();
-            st.Codes[e.Phone] = (code, DateTime.Now.AddMinutes(10));
-            st.LastSmsPhone = e.Phone;
-            st.LastSmsCode = code;
-            Console.WriteLine($"{how} to {e.Phone}: {code}");
-            return Json(ServiceInfo(c, st));
-        }
 
         static Shift FindShift(ServerState st, JToken b)
         {
