@@ -70,7 +70,7 @@ namespace SymeRia.Server
         public Employee Employee(int unitID, int employeeID) => Employees.FirstOrDefault(e => e.Units.Any(m => m.UnitID == unitID && m.EmployeeID == employeeID));
     }
 
-    public class Company { public short CompanyID; public string Name; public DayOfWeek FirstDayOfWeek; public short FirstHourOfDay; public int RequestOffLeadDays; }
+    public class Company { public short CompanyID; public DayOfWeek FirstDayOfWeek; public short FirstHourOfDay; public int RequestOffLeadDays; }
 
     public class Unit
     {
@@ -113,7 +113,7 @@ namespace SymeRia.Server
     public class ShiftRequest { public int ScheduleID; public short UnitID; public int EmployeeID, Day; public string Time; public DateTime At; }
 
     // A direct shift trade request made from the roster; the owner answers through the message.
-    public class PickRequest { public int Id, ScheduleID; public short UnitID; public int EmployeeID, MessageID; public string Status; }
+    public class PickRequest { public int ScheduleID; public short UnitID; public int EmployeeID, MessageID; public string Status; }
 
     public class RequestOff
     {
@@ -150,7 +150,6 @@ namespace SymeRia.Server
     {
         public int id;
         public string name;
-        public short UnitID;
         public List<string> Members = new List<string>();
         public Dictionary<string, int> Unread = new Dictionary<string, int>();
     }

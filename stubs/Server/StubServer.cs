@@ -271,7 +271,7 @@ namespace SymeRia.Server
                 var msg = AddMessage(st, s.UnitID, s.EmployeeID, m.EmployeeID, me.Name, "You have a request for direct shift trade",
                     $"{me.Name} has requested your shift on {s.Date:dddd, MMMM d} ({st.Job(s.JobID)?.JobName}, {Span(s.StartTime, s.EndTime)}, {st.Unit(s.UnitID).UnitName})."
                     + (string.IsNullOrEmpty(Str(b, "Comments")) ? "" : "<br>Message: " + Str(b, "Comments")));
-                st.PickRequests.Add(new PickRequest { Id = st.PickRequests.Select(p => p.Id).DefaultIfEmpty().Max() + 1, ScheduleID = s.ScheduleID, UnitID = m.UnitID, EmployeeID = m.EmployeeID, MessageID = msg.MessageID, Status = "Pending" });
+                st.PickRequests.Add(new PickRequest { ScheduleID = s.ScheduleID, UnitID = m.UnitID, EmployeeID = m.EmployeeID, MessageID = msg.MessageID, Status = "Pending" });
                 return Json(true);
             });
 
@@ -420,12 +420,11 @@ namespace SymeRia.Server
                 var id = Str(await Body(c.Request), "userId");
                 if (string.IsNullOrEmpty(id))
                     return Results.Text("{\"status\":\"error\",\"response\":\"userId is required\"}", "application/json", statusCode: 400);
-                var isNew = !st.ChatUsers.TryGetValue(id, out var user);
-                if (isNew)
+                if (!st.ChatUsers.TryGetValue(id, out var user))
                     st.ChatUsers[id] = user = new ChatUser { userId = id };
                 var key = NewKey();
                 user.DeviceKeys.Add(key);
-                return Json(new { message = isNew ? "REGISTERED" : "UPDATED", deviceKey = key, userKey = id, generatedAt = Millis(DateTime.UtcNow) });
+                return Json(new { deviceKey = key });
             });
 
             chat.MapPost("user/update", async (HttpContext c) =>
@@ -434,23 +433,16 @@ namespace SymeRia.Server
                 if (user == null)
                     return Results.Text("{\"status\":\"error\",\"response\":\"UNAUTHORIZED\"}", "application/json", statusCode: 401);
                 user.displayName = Str(await Body(c.Request), "displayName");
-                return Json(new { status = "success", generatedAt = Millis(DateTime.UtcNow), response = "success" });
+                return Json(new { status = "success", response = "success" });
             });
 
             chat.MapGet("group/filter", (HttpContext c) =>
             {
                 var id = c.Request.Headers["Of-User-Id"].ToString();
-                if (string.IsNullOrEmpty(id))
-                    id = c.Request.Query["userId"].ToString();
                 return Json(new
                 {
-                    status = "success", generatedAt = Millis(DateTime.UtcNow),
-                    response = st.ChatGroups.Where(g => g.Members.Contains(id)).Select(g => new
-                    {
-                        g.id, clientGroupId = g.id.ToString(), g.name, adminId = "", membersId = g.Members, memberUserKeys = g.Members,
-                        unreadCount = g.Unread.GetValueOrDefault(id), type = 2, userCount = g.Members.Count,
-                        users = g.Members.Select(p => new { displayName = st.ChatUsers.GetValueOrDefault(p)?.displayName ?? ByPhone(st, p)?.Name }).ToList()
-                    }).ToList()
+                    status = "success",
+                    response = st.ChatGroups.Where(g => g.Members.Contains(id)).Select(g => new { g.id, g.name, unreadCount = g.Unread.GetValueOrDefault(id) }).ToList()
                 });
             });
 
@@ -498,9 +490,8 @@ namespace SymeRia.Server
 
         static JObject Stamp(JToken body, Employee me)
         {
-            var o = body as JObject ?? new JObject();
-            o["Phone"] = me?.Phone;
-            o["ReceivedAt"] = Now();
+            var o = (JObject)body;
+            o["Phone"] = me.Phone;
             return o;
         }
 
@@ -512,7 +503,6 @@ namespace SymeRia.Server
         }
 
         static DateTime Now() => new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
-        static long Millis(DateTime utc) => new DateTimeOffset(utc).ToUnixTimeMilliseconds();
         static string NewKey() => Guid.NewGuid().ToString("N");
 
         // A token the server checks without keeping it, so it outlives a restart: "kind:phone:expiry ticks:signature",
