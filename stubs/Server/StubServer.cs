@@ -18,12 +18,11 @@ namespace SymeRia.Server
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
         static readonly string[] Anonymous = { "token", "api/users/appinfo/", "api/demo/externallink/", "api/scheduler/checkcompany", "api/scheduler/checkphonenumber", "api/scheduler/serviceinfolist" };
 
-        public static WebApplication Build(string[] args, string dataFile = null)
+        public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
-            var st = State = ServerState.Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, "data.json"));
-            builder.Services.AddSingleton(st);
+            var st = State = ServerState.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
             var app = builder.Build();
 
             // One request at a time; api/ calls other than the login ones need a live Bearer token.
@@ -124,7 +123,7 @@ namespace SymeRia.Server
             {
                 DateTime f = PathDate(from), t = PathDate(to);
                 var me = Me(c);
-                return Json(Order(MyShifts(st, me).Where(s => s.Date >= f && s.Date <= t).Select(s => Row(st, s))
+                return Json(Order(MyShifts(st, me).Select(s => Row(st, s))
                     .Concat(MyRequestsOff(st, me).Where(r => r.Status == "Approved").SelectMany(r => OffRows(st, r)))
                     .Where(r => (DateTime)r["BusinessDate"] >= f && (DateTime)r["BusinessDate"] <= t)));
             });
@@ -240,7 +239,7 @@ namespace SymeRia.Server
             q.MapPost("api/scheduler/postnotifiedemployee", async (HttpContext c) =>
             {
                 var me = Me(c);
-                foreach (var r in Items(await Body(c.Request)))
+                foreach (var r in (JArray)await Body(c.Request))
                 {
                     var unitID = Get<short>(r, "UnitID");
                     var sender = me.In(unitID);
@@ -319,7 +318,7 @@ namespace SymeRia.Server
                 .Select(g => new { messages = g.Select(m => Msg(st, m)).ToList() }).ToList()));
 
             q.MapPost("api/scheduler/markmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), new[] { await Body(c.Request) })));
-            q.MapPost("api/scheduler/markmassmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), Items(await Body(c.Request)))));
+            q.MapPost("api/scheduler/markmassmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), (JArray)await Body(c.Request))));
 
             q.MapPost("api/scheduler/userreaction", async (HttpContext c) => { st.Reactions.Add(Stamp(await Body(c.Request), Me(c))); return Json(true); });
             q.MapPost("api/scheduler/feedback", async (HttpContext c) => { st.Feedback.Add(Stamp(await Body(c.Request), Me(c))); return Json(true); });
@@ -334,8 +333,8 @@ namespace SymeRia.Server
             // The web chat's request parameter for a chat credential base64("phone:deviceKey").
             q.MapGet("api/scheduler/chaturl/{**token}", (string token) =>
             {
-                var parts = FromBase64(token)?.Split(':', 2);
-                if (parts == null || parts.Length != 2 || !st.ChatUsers.TryGetValue(parts[0], out var user) || !user.DeviceKeys.Contains(parts[1]))
+                var user = ChatUserOf(st, token);
+                if (user == null)
                     return Results.Text("Unknown chat user", statusCode: 400);
                 var key = NewKey();
                 st.ChatSessions[key] = user.userId;
@@ -375,24 +374,22 @@ namespace SymeRia.Server
 
             q.MapPost("api/scheduler/cancelrequestoff", async (HttpContext c) =>
             {
-                var b = await Body(c.Request);
-                var id = Get<int>(b, "RequestOffID");
-                var r = MyRequestsOff(st, Me(c)).FirstOrDefault(x => id != 0 ? x.RequestOffID == id
-                    : x.UnitID == Get<short>(b, "UnitID") && x.FromDate == Get<DateTime>(b, "FromDate").Date && x.Reason == Str(b, "Reason"));
+                var id = Get<int>(await Body(c.Request), "RequestOffID");
+                var r = MyRequestsOff(st, Me(c)).FirstOrDefault(x => x.RequestOffID == id);
                 return Json(r != null && st.RequestsOff.Remove(r));
             });
 
             // ---- Availability ----
             q.MapGet("api/scheduler/employeeavailability/{companyID}/{unitID}/{employeeID}", (short companyID, short unitID, int employeeID) =>
-                Json(AvailRows(st, st.Availability.FirstOrDefault(a => a.UnitID == unitID && a.EmployeeID == employeeID && !a.Pending))));
+                Json(AvailRows(st, unitID, employeeID, false)));
 
             q.MapGet("api/scheduler/getpendingavailability/{companyID}/{unitID}/{employeeID}", (short companyID, short unitID, int employeeID) =>
-                Json(AvailRows(st, st.Availability.FirstOrDefault(a => a.UnitID == unitID && a.EmployeeID == employeeID && a.Pending))));
+                Json(AvailRows(st, unitID, employeeID, true)));
 
             // Stored as the pending change request, replacing an older pending one.
             q.MapPost("api/scheduler/postemployeeavailability", async (HttpContext c) =>
             {
-                var rows = Items(await Body(c.Request)).ToList();
+                var rows = (JArray)await Body(c.Request);
                 if (rows.Count == 0)
                     return Json(false);
                 short unitID = Get<short>(rows[0], "UnitID");
@@ -406,7 +403,7 @@ namespace SymeRia.Server
                     Rows = rows.Select(r => new AvailabilityRow
                     {
                         DOW = Str(r, "DOW"), Available = Str(r, "Available"), Comments = Str(r, "Comments"), SelectedIndex = Get<int>(r, "SelectedIndex"),
-                        Start = TimeOf(r, "Start").ToString(@"hh\:mm"), End = TimeOf(r, "End").ToString(@"hh\:mm")
+                        Start = Get<TimeSpan>(r, "StartTime").ToString(@"hh\:mm"), End = Get<TimeSpan>(r, "EndTime").ToString(@"hh\:mm")
                     }).ToList()
                 });
                 return Json(true);
@@ -465,27 +462,13 @@ namespace SymeRia.Server
             return form;
         }
 
-        static IEnumerable<JToken> Items(JToken body) => body is JArray a ? a : body is JObject o && o.Count > 0 ? new JToken[] { o } : new JToken[0];
         static JToken V(JToken t, string name) => (t as JObject)?.GetValue(name, StringComparison.OrdinalIgnoreCase);
         static string Str(JToken t, string name) => V(t, name)?.Type == JTokenType.Null ? null : (string)V(t, name);
 
         static T Get<T>(JToken t, string name)
         {
             var v = V(t, name);
-            try
-            {
-                return v == null || v.Type == JTokenType.Null ? default : v.ToObject<T>();
-            }
-            catch (Exception)
-            {
-                return default;
-            }
-        }
-
-        static TimeSpan TimeOf(JToken r, string prefix)
-        {
-            var v = V(r, prefix + "Time");
-            return v != null && v.Type != JTokenType.Null ? TimeSpan.Parse((string)v) : new TimeSpan(Get<int>(r, prefix + "Hour"), Get<int>(r, prefix + "Minute"), 0);
+            return v == null || v.Type == JTokenType.Null ? default : v.ToObject<T>();
         }
 
         static JObject Stamp(JToken body, Employee me)
@@ -497,9 +480,8 @@ namespace SymeRia.Server
 
         static DateTime PathDate(string s)
         {
-            s = Uri.UnescapeDataString(s);
-            return DateTime.TryParseExact(s, new[] { "MM-dd-yyyy", "MM-dd-yyyy hh:mm tt", "MM-dd-yyyy HH:mm", "MM-dd-yyyy h:mm tt" }, Inv, DateTimeStyles.None, out var d)
-                || DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out d) ? d : DateTime.Parse(s, Inv);
+            // The pages write "MM-dd-yyyy" and "MM-dd-yyyy hh:mm tt", some in the phone's culture.
+            return DateTime.TryParseExact(s, new[] { "MM-dd-yyyy", "MM-dd-yyyy hh:mm tt" }, Inv, DateTimeStyles.None, out var d) ? d : DateTime.Parse(s, CultureInfo.CurrentCulture);
         }
 
         static DateTime Now() => new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
@@ -522,16 +504,19 @@ namespace SymeRia.Server
 
         static string Span(DateTime start, DateTime end) => start.ToString("h:mm tt", Inv) + " - " + end.ToString("h:mm tt", Inv);
 
-        static string FromBase64(string s)
+        // The chat user whose credential, base64("phone:deviceKey"), this is; else null.
+        static ChatUser ChatUserOf(ServerState st, string credential)
         {
+            string[] parts;
             try
             {
-                return Encoding.UTF8.GetString(Convert.FromBase64String(s));
+                parts = Encoding.UTF8.GetString(Convert.FromBase64String(credential)).Split(':', 2);
             }
             catch (FormatException)
             {
                 return null;
             }
+            return parts.Length == 2 && st.ChatUsers.TryGetValue(parts[0], out var user) && user.DeviceKeys.Contains(parts[1]) ? user : null;
         }
 
         static Employee Me(HttpContext c) => (Employee)c.Items["me"];
@@ -545,16 +530,13 @@ namespace SymeRia.Server
         static Shift FindShift(ServerState st, JToken b)
         {
             var id = Get<int>(b, "ScheduleID");
-            return id != 0 ? st.Shifts.FirstOrDefault(s => s.ScheduleID == id)
-                : st.Shifts.FirstOrDefault(s => !s.Off && s.StartTime == Get<DateTime>(b, "StartTime") && s.EndTime == Get<DateTime>(b, "EndTime")
-                    && st.Job(s.JobID)?.JobName == Str(b, "JobName") && (st.Unit(s.UnitID).UnitName == Str(b, "UnitName") || s.UnitID == Get<short>(b, "UnitID")));
+            return st.Shifts.FirstOrDefault(s => s.ScheduleID == id);
         }
 
         static Message FindMessage(ServerState st, Employee me, JToken b)
         {
             var id = Get<int>(b, "MessageID");
-            return MyMessages(st, me).FirstOrDefault(m => id != 0 ? m.MessageID == id
-                : m.MsgSubject == Str(b, "MsgSubject") && m.MsgBody == Str(b, "MsgBody") && m.SentAt == Get<DateTime>(b, "SentTime"));
+            return MyMessages(st, me).FirstOrDefault(m => m.MessageID == id);
         }
 
         static bool MarkRead(ServerState st, Employee me, IEnumerable<JToken> items)
@@ -578,9 +560,8 @@ namespace SymeRia.Server
         static ChatUser ChatCaller(HttpContext c, ServerState st)
         {
             var auth = c.Request.Headers.Authorization.ToString();
-            var parts = auth.StartsWith("Basic ") ? FromBase64(auth.Substring(6).Trim())?.Split(':', 2) : null;
-            return parts != null && parts.Length == 2 && parts[0] == c.Request.Headers["Of-User-Id"].ToString()
-                && st.ChatUsers.TryGetValue(parts[0], out var user) && user.DeviceKeys.Contains(parts[1]) ? user : null;
+            var user = auth.StartsWith("Basic ") ? ChatUserOf(st, auth.Substring(6).Trim()) : null;
+            return user?.userId == c.Request.Headers["Of-User-Id"].ToString() ? user : null;
         }
 
         // ---- Rows as the app's models name them ----
@@ -653,8 +634,10 @@ namespace SymeRia.Server
             ["MsgSubject"] = m.MsgSubject, ["MsgBody"] = m.MsgBody, ["SentDate"] = m.SentAt.Date, ["SentTime"] = m.SentAt, ["New"] = m.New, ["Status"] = m.Status ?? ""
         };
 
-        static List<Dictionary<string, object>> AvailRows(ServerState st, AvailabilitySet a)
+        // The employee's current availability, or the pending change request.
+        static List<Dictionary<string, object>> AvailRows(ServerState st, short unitID, int employeeID, bool pending)
         {
+            var a = st.Availability.FirstOrDefault(x => x.UnitID == unitID && x.EmployeeID == employeeID && x.Pending == pending);
             if (a == null)
                 return new List<Dictionary<string, object>>();
             var e = st.Employee(a.UnitID, a.EmployeeID);
@@ -665,7 +648,7 @@ namespace SymeRia.Server
                 {
                     ["CompanyID"] = st.Company.CompanyID, ["UnitID"] = a.UnitID, ["EmployeeID"] = a.EmployeeID, ["FirstName"] = e?.FirstName, ["LastName"] = e?.LastName,
                     ["DOW"] = r.DOW, ["Available"] = r.Available, ["StartHour"] = start.Hours, ["StartMinute"] = start.Minutes, ["EndHour"] = end.Hours, ["EndMinute"] = end.Minutes,
-                    ["StartTime"] = start, ["EndTime"] = end, ["Comments"] = r.Comments ?? "", ["FirstHourOfBusinessDay"] = st.Company.FirstHourOfDay,
+                    ["Comments"] = r.Comments ?? "", ["FirstHourOfBusinessDay"] = st.Company.FirstHourOfDay,
                     ["SelectedIndex"] = r.SelectedIndex >= 0 ? r.SelectedIndex : (r.Available == "Y" ? 0 : 2) + (start == end ? 1 : 0)
                 };
                 if (a.Pending)
