@@ -16,14 +16,13 @@ namespace SymeRia.Server
 
         static readonly JsonSerializerSettings JsonSettings = new JsonSerializerSettings { DateTimeZoneHandling = DateTimeZoneHandling.Unspecified };
         static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
-        static readonly string[] Anonymous = { "token", "api/users/appinfo/", "api/demo/externallink/", "api/scheduler/checkcompany", "api/scheduler/checkphonenumber", "api/scheduler/serviceinfolist", "api/scheduler/callphonenumber" };
+        static readonly string[] Anonymous = { "token", "api/users/appinfo/", "api/demo/externallink/", "api/scheduler/checkcompany", "api/scheduler/checkphonenumber", "api/scheduler/serviceinfolist" };
 
-        public static WebApplication Build(string[] args, string dataFile = null)
+        public static WebApplication Build(string[] args)
         {
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.AddFilter("Microsoft.AspNetCore", LogLevel.Warning);
-            var st = State = ServerState.Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, "data.json"));
-            builder.Services.AddSingleton(st);
+            var st = State = ServerState.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
             var app = builder.Build();
 
             // One request at a time; api/ calls other than the login ones need a live Bearer token.
@@ -67,8 +66,20 @@ namespace SymeRia.Server
                 return e == null ? Results.Text("Phone number not registered", statusCode: 400) : Json(e.Units.Select(m => st.Unit(m.UnitID).UnitName).ToList());
             });
 
-            q.MapPost("api/scheduler/checkphonenumber", async Task<IResult> (HttpContext c) => SendCode(c, st, await Body(c.Request), "SMS"));
-            q.MapPost("api/scheduler/callphonenumber", async Task<IResult> (HttpContext c) => SendCode(c, st, await Body(c.Request), "Call"));
+            // Makes the 4-digit login code for the phone; the SMS gateway is not rebuilt, so the text goes to the console.
+            q.MapPost("api/scheduler/checkphonenumber", async (HttpContext c) =>
+            {
+                var e = ByPhone(st, Str(await Body(c.Request), "PhoneNumber"));
+                if (e == null)
+                    return Results.Text("Phone number not registered", statusCode: 400);
+                var code = Random.Shared.Next(1000, 10000).ToString();
+                st.Codes[e.Phone] = (code, DateTime.Now.AddMinutes(10));
+                st.LastSmsPhone = e.Phone;
+                st.LastSmsCode = code;
+                Console.WriteLine($"SMS to {e.Phone}: {code}");
+                return Json(ServiceInfo(c, st));
+            });
+
             q.MapPost("api/scheduler/serviceinfolist", (HttpContext c) => Json(new[] { ServiceInfo(c, st) }));
 
             q.MapPost("token", async (HttpContext c) =>
@@ -101,20 +112,6 @@ namespace SymeRia.Server
             // ---- Employee, units, settings ----
             q.MapGet("api/scheduler/unit", (HttpContext c) => Json(Me(c).Units.Select(m => new { st.Unit(m.UnitID).UnitName, m.UnitID, st.Company.CompanyID, m.EmployeeID }).ToList()));
 
-            q.MapGet("api/scheduler/employeeinfo", (HttpContext c) => Json(Me(c).Units.Select(m =>
-            {
-                var r = Who(st, Me(c), st.Unit(m.UnitID), m.EmployeeID);
-                r["FirstName"] = Me(c).FirstName;
-                r["LastName"] = Me(c).LastName;
-                return r;
-            }).ToList()));
-
-            q.MapGet("api/setting/getsettinginfo", (HttpContext c) => Json(Me(c).Units.Select(m => st.Unit(m.UnitID)).Select(u => new
-            {
-                st.Company.CompanyID, u.UnitID, u.UnitName, u.AllowChat, u.RequestOffEnabled, u.MaxRequestOffDays, u.AvailabilityEnabled,
-                u.DisableShiftTrade, u.DisableViewOtherSchedules, u.DisableRequestToWork, FirstHourOfDay = st.Company.FirstHourOfDay, FirstDayOfWeek = st.Company.FirstDayOfWeek.ToString()
-            }).ToList()));
-
             q.MapGet("api/scheduler/firstdayofweek/{date}", (string date) => Json(st.FirstDayOfWeek(PathDate(date))));
             q.MapGet("api/scheduler/firsthourofday", () => Json(st.Company.FirstHourOfDay));
             q.MapGet("api/scheduler/getrequestoffsetting/{unitID}", (short unitID) => Json(st.Unit(unitID)?.RequestOffEnabled ?? false));
@@ -126,7 +123,7 @@ namespace SymeRia.Server
             {
                 DateTime f = PathDate(from), t = PathDate(to);
                 var me = Me(c);
-                return Json(Order(MyShifts(st, me).Where(s => s.Date >= f && s.Date <= t).Select(s => Row(st, s))
+                return Json(Order(MyShifts(st, me).Select(s => Row(st, s))
                     .Concat(MyRequestsOff(st, me).Where(r => r.Status == "Approved").SelectMany(r => OffRows(st, r)))
                     .Where(r => (DateTime)r["BusinessDate"] >= f && (DateTime)r["BusinessDate"] <= t)));
             });
@@ -242,7 +239,7 @@ namespace SymeRia.Server
             q.MapPost("api/scheduler/postnotifiedemployee", async (HttpContext c) =>
             {
                 var me = Me(c);
-                foreach (var r in Items(await Body(c.Request)))
+                foreach (var r in (JArray)await Body(c.Request))
                 {
                     var unitID = Get<short>(r, "UnitID");
                     var sender = me.In(unitID);
@@ -273,7 +270,7 @@ namespace SymeRia.Server
                 var msg = AddMessage(st, s.UnitID, s.EmployeeID, m.EmployeeID, me.Name, "You have a request for direct shift trade",
                     $"{me.Name} has requested your shift on {s.Date:dddd, MMMM d} ({st.Job(s.JobID)?.JobName}, {Span(s.StartTime, s.EndTime)}, {st.Unit(s.UnitID).UnitName})."
                     + (string.IsNullOrEmpty(Str(b, "Comments")) ? "" : "<br>Message: " + Str(b, "Comments")));
-                st.PickRequests.Add(new PickRequest { Id = st.PickRequests.Select(p => p.Id).DefaultIfEmpty().Max() + 1, ScheduleID = s.ScheduleID, UnitID = m.UnitID, EmployeeID = m.EmployeeID, MessageID = msg.MessageID, Status = "Pending" });
+                st.PickRequests.Add(new PickRequest { ScheduleID = s.ScheduleID, UnitID = m.UnitID, EmployeeID = m.EmployeeID, MessageID = msg.MessageID, Status = "Pending" });
                 return Json(true);
             });
 
@@ -320,10 +317,8 @@ namespace SymeRia.Server
             q.MapGet("api/scheduler/getmessage", (HttpContext c) => Json(MyMessages(st, Me(c)).OrderByDescending(m => m.SentAt).GroupBy(m => m.SentAt.Date)
                 .Select(g => new { messages = g.Select(m => Msg(st, m)).ToList() }).ToList()));
 
-            q.MapGet("api/scheduler/getunreadcount", (HttpContext c) => Json(MyMessages(st, Me(c)).Count(m => m.New == "Y")));
-
             q.MapPost("api/scheduler/markmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), new[] { await Body(c.Request) })));
-            q.MapPost("api/scheduler/markmassmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), Items(await Body(c.Request)))));
+            q.MapPost("api/scheduler/markmassmessage", async Task<IResult> (HttpContext c) => Json(MarkRead(st, Me(c), (JArray)await Body(c.Request))));
 
             q.MapPost("api/scheduler/userreaction", async (HttpContext c) => { st.Reactions.Add(Stamp(await Body(c.Request), Me(c))); return Json(true); });
             q.MapPost("api/scheduler/feedback", async (HttpContext c) => { st.Feedback.Add(Stamp(await Body(c.Request), Me(c))); return Json(true); });
@@ -338,8 +333,8 @@ namespace SymeRia.Server
             // The web chat's request parameter for a chat credential base64("phone:deviceKey").
             q.MapGet("api/scheduler/chaturl/{**token}", (string token) =>
             {
-                var parts = FromBase64(token)?.Split(':', 2);
-                if (parts == null || parts.Length != 2 || !st.ChatUsers.TryGetValue(parts[0], out var user) || !user.DeviceKeys.Contains(parts[1]))
+                var user = ChatUserOf(st, token);
+                if (user == null)
                     return Results.Text("Unknown chat user", statusCode: 400);
                 var key = NewKey();
                 st.ChatSessions[key] = user.userId;
@@ -379,26 +374,22 @@ namespace SymeRia.Server
 
             q.MapPost("api/scheduler/cancelrequestoff", async (HttpContext c) =>
             {
-                var b = await Body(c.Request);
-                var id = Get<int>(b, "RequestOffID");
-                var r = MyRequestsOff(st, Me(c)).FirstOrDefault(x => id != 0 ? x.RequestOffID == id
-                    : x.UnitID == Get<short>(b, "UnitID") && x.FromDate == Get<DateTime>(b, "FromDate").Date && x.Reason == Str(b, "Reason"));
+                var id = Get<int>(await Body(c.Request), "RequestOffID");
+                var r = MyRequestsOff(st, Me(c)).FirstOrDefault(x => x.RequestOffID == id);
                 return Json(r != null && st.RequestsOff.Remove(r));
             });
 
             // ---- Availability ----
             q.MapGet("api/scheduler/employeeavailability/{companyID}/{unitID}/{employeeID}", (short companyID, short unitID, int employeeID) =>
-                Json(AvailRows(st, st.Availability.FirstOrDefault(a => a.UnitID == unitID && a.EmployeeID == employeeID && !a.Pending))));
+                Json(AvailRows(st, unitID, employeeID, false)));
 
             q.MapGet("api/scheduler/getpendingavailability/{companyID}/{unitID}/{employeeID}", (short companyID, short unitID, int employeeID) =>
-                Json(AvailRows(st, st.Availability.FirstOrDefault(a => a.UnitID == unitID && a.EmployeeID == employeeID && a.Pending))));
-
-            q.MapGet("api/scheduler/availabilityfilllist/{companyID}/{unitID}/{employeeID}", (short companyID, short unitID, int employeeID) => Json(st.AvailabilityFill));
+                Json(AvailRows(st, unitID, employeeID, true)));
 
             // Stored as the pending change request, replacing an older pending one.
             q.MapPost("api/scheduler/postemployeeavailability", async (HttpContext c) =>
             {
-                var rows = Items(await Body(c.Request)).ToList();
+                var rows = (JArray)await Body(c.Request);
                 if (rows.Count == 0)
                     return Json(false);
                 short unitID = Get<short>(rows[0], "UnitID");
@@ -412,7 +403,7 @@ namespace SymeRia.Server
                     Rows = rows.Select(r => new AvailabilityRow
                     {
                         DOW = Str(r, "DOW"), Available = Str(r, "Available"), Comments = Str(r, "Comments"), SelectedIndex = Get<int>(r, "SelectedIndex"),
-                        Start = TimeOf(r, "Start").ToString(@"hh\:mm"), End = TimeOf(r, "End").ToString(@"hh\:mm")
+                        Start = Get<TimeSpan>(r, "StartTime").ToString(@"hh\:mm"), End = Get<TimeSpan>(r, "EndTime").ToString(@"hh\:mm")
                     }).ToList()
                 });
                 return Json(true);
@@ -426,12 +417,11 @@ namespace SymeRia.Server
                 var id = Str(await Body(c.Request), "userId");
                 if (string.IsNullOrEmpty(id))
                     return Results.Text("{\"status\":\"error\",\"response\":\"userId is required\"}", "application/json", statusCode: 400);
-                var isNew = !st.ChatUsers.TryGetValue(id, out var user);
-                if (isNew)
+                if (!st.ChatUsers.TryGetValue(id, out var user))
                     st.ChatUsers[id] = user = new ChatUser { userId = id };
                 var key = NewKey();
                 user.DeviceKeys.Add(key);
-                return Json(new { message = isNew ? "REGISTERED" : "UPDATED", deviceKey = key, userKey = id, generatedAt = Millis(DateTime.UtcNow) });
+                return Json(new { deviceKey = key });
             });
 
             chat.MapPost("user/update", async (HttpContext c) =>
@@ -440,33 +430,16 @@ namespace SymeRia.Server
                 if (user == null)
                     return Results.Text("{\"status\":\"error\",\"response\":\"UNAUTHORIZED\"}", "application/json", statusCode: 401);
                 user.displayName = Str(await Body(c.Request), "displayName");
-                return Json(new { status = "success", generatedAt = Millis(DateTime.UtcNow), response = "success" });
-            });
-
-            chat.MapPost("user/v2/detail", async (HttpContext c) =>
-            {
-                var ids = (V(await Body(c.Request), "userIdList") as JArray)?.Select(x => (string)x).ToList() ?? new List<string>();
-                return Json(new
-                {
-                    status = "success", generatedAt = Millis(DateTime.UtcNow),
-                    response = ids.Where(st.ChatUsers.ContainsKey).Select(i => new { userId = i, st.ChatUsers[i].displayName, connected = false }).ToList()
-                });
+                return Json(new { status = "success", response = "success" });
             });
 
             chat.MapGet("group/filter", (HttpContext c) =>
             {
                 var id = c.Request.Headers["Of-User-Id"].ToString();
-                if (string.IsNullOrEmpty(id))
-                    id = c.Request.Query["userId"].ToString();
                 return Json(new
                 {
-                    status = "success", generatedAt = Millis(DateTime.UtcNow),
-                    response = st.ChatGroups.Where(g => g.Members.Contains(id)).Select(g => new
-                    {
-                        g.id, clientGroupId = g.id.ToString(), g.name, adminId = "", membersId = g.Members, memberUserKeys = g.Members,
-                        unreadCount = g.Unread.GetValueOrDefault(id), type = 2, userCount = g.Members.Count,
-                        users = g.Members.Select(p => new { displayName = st.ChatUsers.GetValueOrDefault(p)?.displayName ?? ByPhone(st, p)?.Name }).ToList()
-                    }).ToList()
+                    status = "success",
+                    response = st.ChatGroups.Where(g => g.Members.Contains(id)).Select(g => new { g.id, g.name, unreadCount = g.Unread.GetValueOrDefault(id) }).ToList()
                 });
             });
 
@@ -489,46 +462,29 @@ namespace SymeRia.Server
             return form;
         }
 
-        static IEnumerable<JToken> Items(JToken body) => body is JArray a ? a : body is JObject o && o.Count > 0 ? new JToken[] { o } : new JToken[0];
         static JToken V(JToken t, string name) => (t as JObject)?.GetValue(name, StringComparison.OrdinalIgnoreCase);
         static string Str(JToken t, string name) => V(t, name)?.Type == JTokenType.Null ? null : (string)V(t, name);
 
         static T Get<T>(JToken t, string name)
         {
             var v = V(t, name);
-            try
-            {
-                return v == null || v.Type == JTokenType.Null ? default : v.ToObject<T>();
-            }
-            catch (Exception)
-            {
-                return default;
-            }
-        }
-
-        static TimeSpan TimeOf(JToken r, string prefix)
-        {
-            var v = V(r, prefix + "Time");
-            return v != null && v.Type != JTokenType.Null ? TimeSpan.Parse((string)v) : new TimeSpan(Get<int>(r, prefix + "Hour"), Get<int>(r, prefix + "Minute"), 0);
+            return v == null || v.Type == JTokenType.Null ? default : v.ToObject<T>();
         }
 
         static JObject Stamp(JToken body, Employee me)
         {
-            var o = body as JObject ?? new JObject();
-            o["Phone"] = me?.Phone;
-            o["ReceivedAt"] = Now();
+            var o = (JObject)body;
+            o["Phone"] = me.Phone;
             return o;
         }
 
         static DateTime PathDate(string s)
         {
-            s = Uri.UnescapeDataString(s);
-            return DateTime.TryParseExact(s, new[] { "MM-dd-yyyy", "MM-dd-yyyy hh:mm tt", "MM-dd-yyyy HH:mm", "MM-dd-yyyy h:mm tt" }, Inv, DateTimeStyles.None, out var d)
-                || DateTime.TryParse(s, CultureInfo.CurrentCulture, DateTimeStyles.None, out d) ? d : DateTime.Parse(s, Inv);
+            // The pages write "MM-dd-yyyy" and "MM-dd-yyyy hh:mm tt", some in the phone's culture.
+            return DateTime.TryParseExact(s, new[] { "MM-dd-yyyy", "MM-dd-yyyy hh:mm tt" }, Inv, DateTimeStyles.None, out var d) ? d : DateTime.Parse(s, CultureInfo.CurrentCulture);
         }
 
         static DateTime Now() => new DateTime(DateTime.Now.Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond);
-        static long Millis(DateTime utc) => new DateTimeOffset(utc).ToUnixTimeMilliseconds();
         static string NewKey() => Guid.NewGuid().ToString("N");
 
         // A token the server checks without keeping it, so it outlives a restart: "kind:phone:expiry ticks:signature",
@@ -548,16 +504,19 @@ namespace SymeRia.Server
 
         static string Span(DateTime start, DateTime end) => start.ToString("h:mm tt", Inv) + " - " + end.ToString("h:mm tt", Inv);
 
-        static string FromBase64(string s)
+        // The chat user whose credential, base64("phone:deviceKey"), this is; else null.
+        static ChatUser ChatUserOf(ServerState st, string credential)
         {
+            string[] parts;
             try
             {
-                return Encoding.UTF8.GetString(Convert.FromBase64String(s));
+                parts = Encoding.UTF8.GetString(Convert.FromBase64String(credential)).Split(':', 2);
             }
             catch (FormatException)
             {
                 return null;
             }
+            return parts.Length == 2 && st.ChatUsers.TryGetValue(parts[0], out var user) && user.DeviceKeys.Contains(parts[1]) ? user : null;
         }
 
         static Employee Me(HttpContext c) => (Employee)c.Items["me"];
@@ -568,33 +527,16 @@ namespace SymeRia.Server
         static IEnumerable<Message> MyMessages(ServerState st, Employee me) => st.Messages.Where(m => Mine(me, m.UnitID, m.EmployeeID));
         static object ServiceInfo(HttpContext c, ServerState st) => new { ApiUrl = $"{c.Request.Scheme}://{c.Request.Host}{c.Request.PathBase}/qsrmobileapi/", st.DatabaseServerName };
 
-        // Makes the 4-digit login code for the phone; the SMS gateway is not rebuilt, so the text goes to the console.
-        static IResult SendCode(HttpContext c, ServerState st, JToken body, string how)
-        {
-            var e = ByPhone(st, Str(body, "PhoneNumber"));
-            if (e == null)
-                return Results.Text("Phone number not registered", statusCode: 400);
-            var code = Random.Shared.Next(1000, 10000).ToString();
-            st.Codes[e.Phone] = (code, DateTime.Now.AddMinutes(10));
-            st.LastSmsPhone = e.Phone;
-            st.LastSmsCode = code;
-            Console.WriteLine($"{how} to {e.Phone}: {code}");
-            return Json(ServiceInfo(c, st));
-        }
-
         static Shift FindShift(ServerState st, JToken b)
         {
             var id = Get<int>(b, "ScheduleID");
-            return id != 0 ? st.Shifts.FirstOrDefault(s => s.ScheduleID == id)
-                : st.Shifts.FirstOrDefault(s => !s.Off && s.StartTime == Get<DateTime>(b, "StartTime") && s.EndTime == Get<DateTime>(b, "EndTime")
-                    && st.Job(s.JobID)?.JobName == Str(b, "JobName") && (st.Unit(s.UnitID).UnitName == Str(b, "UnitName") || s.UnitID == Get<short>(b, "UnitID")));
+            return st.Shifts.FirstOrDefault(s => s.ScheduleID == id);
         }
 
         static Message FindMessage(ServerState st, Employee me, JToken b)
         {
             var id = Get<int>(b, "MessageID");
-            return MyMessages(st, me).FirstOrDefault(m => id != 0 ? m.MessageID == id
-                : m.MsgSubject == Str(b, "MsgSubject") && m.MsgBody == Str(b, "MsgBody") && m.SentAt == Get<DateTime>(b, "SentTime"));
+            return MyMessages(st, me).FirstOrDefault(m => m.MessageID == id);
         }
 
         static bool MarkRead(ServerState st, Employee me, IEnumerable<JToken> items)
@@ -618,9 +560,8 @@ namespace SymeRia.Server
         static ChatUser ChatCaller(HttpContext c, ServerState st)
         {
             var auth = c.Request.Headers.Authorization.ToString();
-            var parts = auth.StartsWith("Basic ") ? FromBase64(auth.Substring(6).Trim())?.Split(':', 2) : null;
-            return parts != null && parts.Length == 2 && parts[0] == c.Request.Headers["Of-User-Id"].ToString()
-                && st.ChatUsers.TryGetValue(parts[0], out var user) && user.DeviceKeys.Contains(parts[1]) ? user : null;
+            var user = auth.StartsWith("Basic ") ? ChatUserOf(st, auth.Substring(6).Trim()) : null;
+            return user?.userId == c.Request.Headers["Of-User-Id"].ToString() ? user : null;
         }
 
         // ---- Rows as the app's models name them ----
@@ -693,8 +634,10 @@ namespace SymeRia.Server
             ["MsgSubject"] = m.MsgSubject, ["MsgBody"] = m.MsgBody, ["SentDate"] = m.SentAt.Date, ["SentTime"] = m.SentAt, ["New"] = m.New, ["Status"] = m.Status ?? ""
         };
 
-        static List<Dictionary<string, object>> AvailRows(ServerState st, AvailabilitySet a)
+        // The employee's current availability, or the pending change request.
+        static List<Dictionary<string, object>> AvailRows(ServerState st, short unitID, int employeeID, bool pending)
         {
+            var a = st.Availability.FirstOrDefault(x => x.UnitID == unitID && x.EmployeeID == employeeID && x.Pending == pending);
             if (a == null)
                 return new List<Dictionary<string, object>>();
             var e = st.Employee(a.UnitID, a.EmployeeID);
@@ -705,7 +648,7 @@ namespace SymeRia.Server
                 {
                     ["CompanyID"] = st.Company.CompanyID, ["UnitID"] = a.UnitID, ["EmployeeID"] = a.EmployeeID, ["FirstName"] = e?.FirstName, ["LastName"] = e?.LastName,
                     ["DOW"] = r.DOW, ["Available"] = r.Available, ["StartHour"] = start.Hours, ["StartMinute"] = start.Minutes, ["EndHour"] = end.Hours, ["EndMinute"] = end.Minutes,
-                    ["StartTime"] = start, ["EndTime"] = end, ["Comments"] = r.Comments ?? "", ["FirstHourOfBusinessDay"] = st.Company.FirstHourOfDay,
+                    ["Comments"] = r.Comments ?? "", ["FirstHourOfBusinessDay"] = st.Company.FirstHourOfDay,
                     ["SelectedIndex"] = r.SelectedIndex >= 0 ? r.SelectedIndex : (r.Available == "Y" ? 0 : 2) + (start == end ? 1 : 0)
                 };
                 if (a.Pending)
