@@ -37,7 +37,6 @@ public sealed class CommandRunner : IDisposable
                 alert.Answer(null);
             }
             app = SymeRia.MauiProgram.CreateMauiApp().CreateApplication();
-            app.MainPage.SendAppearing();
             app.SendStart();
             FirstScreen = Show();
         }, null);
@@ -127,11 +126,7 @@ public sealed class CommandRunner : IDisposable
                 ui.Post(_ => alert.Answer(rest), null);
                 return null;
             case "resume":
-                ui.Post(_ =>
-                {
-                    app.SendSleep();
-                    app.SendResume();
-                }, null);
+                ui.Post(_ => app.SendResume(), null);
                 return null;
             default:
                 return "unknown command " + words[0];
@@ -220,20 +215,12 @@ public sealed class CommandRunner : IDisposable
             return;
         }
 
-        var path = Screen.Path(Screen.BasePage());
+        var path = Screen.Path(app.MainPage);
         if (path[path.Count - 1].SendBackButtonPressed())
         {
             return;
         }
-        var navigation = path.OfType<NavigationPage>().LastOrDefault(n => n.NavigationStack.Count > 1);
-        if (navigation != null)
-        {
-            navigation.PopAsync();
-        }
-        else if (app.MainPage.Navigation.ModalStack.Count > 0)
-        {
-            app.MainPage.Navigation.PopModalAsync();
-        }
+        path.OfType<NavigationPage>().LastOrDefault(n => n.NavigationStack.Count > 1)?.PopAsync();
     }
 
     string Show()

@@ -43,18 +43,10 @@ public sealed class Screen
         return path;
     }
 
-    // The page under any popups: the top modal page, or the application's main page.
-    public static Page BasePage()
-    {
-        var root = Application.Current.MainPage;
-        var modals = root.Navigation.ModalStack;
-        return modals.Count > 0 ? modals[modals.Count - 1] : root;
-    }
-
     public Screen(IEnumerable<string> opened, IEnumerable<Exception> errors)
     {
         var popups = MopupService.Instance.PopupStack;
-        var path = Path(BasePage());
+        var path = Path(Application.Current.MainPage);
         var alerts = Alert.Open;
         numbered = popups.Count == 0 && alerts.Count == 0;
 

@@ -1,9 +1,8 @@
-// Stand-in for Microsoft.Maui.Controls: the application with its main page, modal stack and lifecycle.
+// Stand-in for Microsoft.Maui.Controls: the application with its main page, its start and its resume.
 namespace Microsoft.Maui.Controls;
 
 public class Application : Element
 {
-    readonly List<Page> modalPages = new();
     Page mainPage;
     bool running;
 
@@ -32,20 +31,10 @@ public class Application : Element
         }
     }
 
-    internal IReadOnlyList<Page> ModalPages => modalPages;
-
-    Page TopPage => modalPages.Count > 0 ? modalPages[^1] : mainPage;
-
     public void SendStart()
     {
-        OnStart();
         running = true;
-        TopPage?.SendAppearing();
-    }
-
-    public void SendSleep()
-    {
-        OnSleep();
+        mainPage?.SendAppearing();
     }
 
     public void SendResume()
@@ -53,45 +42,7 @@ public class Application : Element
         OnResume();
     }
 
-    protected virtual void OnStart()
-    {
-    }
-
-    protected virtual void OnSleep()
-    {
-    }
-
     protected virtual void OnResume()
     {
-    }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return mainPage == null ? Enumerable.Empty<Element>() : new[] { mainPage };
-    }
-
-    internal Task PushModal(Page page)
-    {
-        if (running)
-            TopPage?.SendDisappearing();
-        modalPages.Add(page);
-        AddLogicalChild(page);
-        if (running)
-            page.SendAppearing();
-        return Task.CompletedTask;
-    }
-
-    internal Task<Page> PopModal()
-    {
-        if (modalPages.Count == 0)
-            throw new InvalidOperationException("PopModalAsync failed because the ModalStack is empty.");
-        var page = modalPages[^1];
-        if (running)
-            page.SendDisappearing();
-        modalPages.RemoveAt(modalPages.Count - 1);
-        RemoveLogicalChild(page);
-        if (running)
-            TopPage?.SendAppearing();
-        return Task.FromResult(page);
     }
 }

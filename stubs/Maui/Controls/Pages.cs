@@ -78,14 +78,10 @@ public class Page : VisualElement
     {
     }
 
-    // A modal page closes on back; any other page leaves it to the platform.
+    // A page leaves the back button to the platform unless it overrides this.
     protected virtual bool OnBackButtonPressed()
     {
-        var application = Application.Current;
-        if (application == null || !application.ModalPages.Contains(this))
-            return false;
-        Navigation.PopModalAsync();
-        return true;
+        return false;
     }
 }
 
@@ -114,16 +110,13 @@ public class ContentPage : Page
 public interface INavigation
 {
     IReadOnlyList<Page> NavigationStack { get; }
-    IReadOnlyList<Page> ModalStack { get; }
     Task PushAsync(Page page);
     Task PushAsync(Page page, bool animated);
     Task<Page> PopAsync();
     Task<Page> PopAsync(bool animated);
-    Task PushModalAsync(Page page);
-    Task<Page> PopModalAsync();
 }
 
-// A page's Navigation: the stack of the NavigationPage it is in, and the application's modal stack.
+// A page's Navigation: the stack of the NavigationPage it is in.
 sealed class NavigationProxy : INavigation
 {
     readonly Page page;
@@ -149,14 +142,11 @@ sealed class NavigationProxy : INavigation
     NavigationPage Required => NavigationPage ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
 
     public IReadOnlyList<Page> NavigationStack => NavigationPage?.NavigationStack ?? Array.Empty<Page>();
-    public IReadOnlyList<Page> ModalStack => Application.Current?.ModalPages ?? (IReadOnlyList<Page>)Array.Empty<Page>();
 
     public Task PushAsync(Page page) => Required.PushAsync(page);
     public Task PushAsync(Page page, bool animated) => Required.PushAsync(page, animated);
     public Task<Page> PopAsync() => Required.PopAsync();
     public Task<Page> PopAsync(bool animated) => Required.PopAsync(animated);
-    public Task PushModalAsync(Page page) => Application.Current.PushModal(page);
-    public Task<Page> PopModalAsync() => Application.Current.PopModal();
 }
 
 public class NavigationPage : Page
@@ -213,19 +203,6 @@ public class NavigationPage : Page
         return Task.FromResult(page);
     }
 
-    // Back goes first to the current page, then pops it.
-    protected override bool OnBackButtonPressed()
-    {
-        if (CurrentPage.SendBackButtonPressed())
-            return true;
-        if (stack.Count > 1)
-        {
-            PopAsync();
-            return true;
-        }
-        return base.OnBackButtonPressed();
-    }
-
     public override IEnumerable<Element> GetVisualChildren()
     {
         return new[] { CurrentPage };
@@ -276,14 +253,6 @@ public class TabbedPage : Page
     public IPlatformElementConfiguration<T, TabbedPage> On<T>() where T : IConfigPlatform
     {
         return new PlatformElementConfiguration<T, TabbedPage>(this);
-    }
-
-    // Back goes to the current tab first.
-    protected override bool OnBackButtonPressed()
-    {
-        if (currentPage != null && currentPage.SendBackButtonPressed())
-            return true;
-        return base.OnBackButtonPressed();
     }
 
     public override IEnumerable<Element> GetVisualChildren()
