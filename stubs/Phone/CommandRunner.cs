@@ -193,7 +193,7 @@ public sealed class CommandRunner : IDisposable
             Picker or DatePicker or TimePicker => null,
             View view => () =>
             {
-                foreach (var gesture in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                foreach (var gesture in view.GestureRecognizers.ToList())
                 {
                     gesture.SendTapped(view);
                 }

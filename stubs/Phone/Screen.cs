@@ -136,7 +136,7 @@ public sealed class Screen
         return WebUtility.HtmlDecode(shown).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
     }
 
-    static bool Tappable(Element element) => element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+    static bool Tappable(Element element) => element is View view && view.GestureRecognizers.Count > 0;
 
     void Add(List<Line> lines, int number, string line) => lines.Add(new Line(Numbered(number, line), number > 0));
 

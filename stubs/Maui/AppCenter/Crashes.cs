@@ -9,7 +9,7 @@ public static class Crashes
     // Asked for attachments when a crash report is sent; the stand-in sends none, so it only keeps the callback.
     public static GetErrorAttachmentsCallback GetErrorAttachments { get; set; }
 
-    public static void TrackError(Exception exception, IDictionary<string, string> properties = null, params ErrorAttachmentLog[] attachments)
+    public static void TrackError(Exception exception, IDictionary<string, string> properties)
     {
         Console.Error.WriteLine("AppCenter error: " + exception.GetType().Name + ": " + exception.Message);
         if (properties != null)

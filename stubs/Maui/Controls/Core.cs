@@ -3,10 +3,6 @@ using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui;
 
-public interface IView
-{
-}
-
 public readonly struct Thickness
 {
     public Thickness(double uniformSize) : this(uniformSize, uniformSize, uniformSize, uniformSize)

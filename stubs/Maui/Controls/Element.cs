@@ -102,11 +102,6 @@ public class FocusEventArgs : EventArgs
 {
 }
 
-public enum MeasureFlags
-{
-    None
-}
-
 public interface IViewHandler
 {
     void UpdateValue(string property);
@@ -150,7 +145,7 @@ public class VisualElement : Element
     public event EventHandler<FocusEventArgs> Focused;
     public event EventHandler<FocusEventArgs> Unfocused;
 
-    public SizeRequest Measure(double widthConstraint, double heightConstraint, MeasureFlags flags = MeasureFlags.None)
+    public SizeRequest Measure(double widthConstraint, double heightConstraint)
     {
         return new SizeRequest(new Size(Math.Max(0, WidthRequest), Math.Max(0, HeightRequest)));
     }
@@ -178,7 +173,7 @@ public class VisualElement : Element
     }
 }
 
-public class View : VisualElement, IView
+public class View : VisualElement
 {
     static readonly BindableProperty MarginProperty = BindableProperty.Create<Thickness>("Margin");
     static readonly BindableProperty HorizontalOptionsProperty = BindableProperty.Create("HorizontalOptions", LayoutOptions.Fill);
@@ -186,13 +181,13 @@ public class View : VisualElement, IView
 
     public View()
     {
-        GestureRecognizers = new ElementCollection<IGestureRecognizer>(this);
+        GestureRecognizers = new ElementCollection<TapGestureRecognizer>(this);
     }
 
     public Thickness Margin { get => (Thickness)GetValue(MarginProperty); set => SetValue(MarginProperty, value); }
     public LayoutOptions HorizontalOptions { get => (LayoutOptions)GetValue(HorizontalOptionsProperty); set => SetValue(HorizontalOptionsProperty, value); }
     public LayoutOptions VerticalOptions { get => (LayoutOptions)GetValue(VerticalOptionsProperty); set => SetValue(VerticalOptionsProperty, value); }
-    public IList<IGestureRecognizer> GestureRecognizers { get; }
+    public IList<TapGestureRecognizer> GestureRecognizers { get; }
 }
 
 public enum LayoutAlignment

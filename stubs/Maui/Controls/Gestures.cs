@@ -3,25 +3,19 @@ using System.Windows.Input;
 
 namespace Microsoft.Maui.Controls;
 
-public interface IGestureRecognizer
-{
-}
-
 public class TappedEventArgs : EventArgs
 {
 }
 
-public class TapGestureRecognizer : Element, IGestureRecognizer
+public class TapGestureRecognizer : Element
 {
     public ICommand Command { get; set; }
-    public object CommandParameter { get; set; }
 
     public event EventHandler<TappedEventArgs> Tapped;
 
     public void SendTapped(View sender)
     {
-        if (Command != null && Command.CanExecute(CommandParameter))
-            Command.Execute(CommandParameter);
+        Command?.Execute(null);
         Tapped?.Invoke(sender, new TappedEventArgs());
     }
 }

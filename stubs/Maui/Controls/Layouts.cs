@@ -7,21 +7,21 @@ public abstract class Layout : View
 
     protected Layout()
     {
-        Children = new ElementCollection<IView>(this);
+        Children = new ElementCollection<View>(this);
     }
 
-    public IList<IView> Children { get; }
+    public IList<View> Children { get; }
     public Thickness Padding { get => (Thickness)GetValue(PaddingProperty); set => SetValue(PaddingProperty, value); }
     public bool IsClippedToBounds { get; set; }
 
-    public void Add(IView child)
+    public void Add(View child)
     {
         Children.Add(child);
     }
 
     public override IEnumerable<Element> GetVisualChildren()
     {
-        return Children.OfType<Element>();
+        return Children;
     }
 }
 
@@ -51,25 +51,17 @@ public class Grid : Layout
     public double RowSpacing { get; set; }
     public double ColumnSpacing { get; set; }
 
-    internal static void SetCell(BindableObject view, int column, int row)
+    public void Add(View view, int column, int row)
     {
         view.SetValue(ColumnProperty, column);
         view.SetValue(RowProperty, row);
+        Children.Add(view);
     }
 
     // Shown row by row, each row from left to right.
     public override IEnumerable<Element> GetVisualChildren()
     {
         return base.GetVisualChildren().OrderBy(c => (int)c.GetValue(RowProperty)).ThenBy(c => (int)c.GetValue(ColumnProperty));
-    }
-}
-
-public static class GridExtensions
-{
-    public static void Add(this Grid grid, IView view, int column = 0, int row = 0)
-    {
-        Grid.SetCell((BindableObject)view, column, row);
-        grid.Children.Add(view);
     }
 }
 

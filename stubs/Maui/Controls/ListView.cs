@@ -39,11 +39,6 @@ public class ViewCell : Cell
             AddLogicalChild(value);
         }
     }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return view == null ? Enumerable.Empty<Element>() : new[] { view };
-    }
 }
 
 public enum ListViewCachingStrategy
@@ -73,20 +68,8 @@ public class ItemTappedEventArgs : EventArgs
     public object Item { get; }
 }
 
-public class SelectedItemChangedEventArgs : EventArgs
-{
-    public SelectedItemChangedEventArgs(object selectedItem)
-    {
-        SelectedItem = selectedItem;
-    }
-
-    public object SelectedItem { get; }
-}
-
 public class ListView : View
 {
-    static readonly BindableProperty SelectedItemProperty = BindableProperty.Create<object>("SelectedItem", null, BindingMode.OneWayToSource,
-        (b, o, n) => ((ListView)b).ItemSelected?.Invoke(b, new SelectedItemChangedEventArgs(n)));
     readonly List<INotifyCollectionChanged> observed = new();
     List<Cell> cells = new();
     IEnumerable itemsSource;
@@ -107,7 +90,7 @@ public class ListView : View
     public bool HasUnevenRows { get; set; }
     public SeparatorVisibility SeparatorVisibility { get; set; }
     public Color SeparatorColor { get; set; }
-    public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+    public object SelectedItem { get; set; }
     public IEnumerable ItemsSource { get => itemsSource; set => Change(ref itemsSource, value); }
     public DataTemplate ItemTemplate { get => itemTemplate; set => Change(ref itemTemplate, value); }
     public DataTemplate GroupHeaderTemplate { get => groupHeaderTemplate; set => Change(ref groupHeaderTemplate, value); }
@@ -133,7 +116,6 @@ public class ListView : View
     public object ScrolledTo { get; private set; }
 
     public event EventHandler<ItemTappedEventArgs> ItemTapped;
-    public event EventHandler<SelectedItemChangedEventArgs> ItemSelected;
 
     public void ScrollTo(object item, object group, ScrollToPosition position, bool animated)
     {
@@ -145,11 +127,6 @@ public class ListView : View
     {
         SelectedItem = item;
         ItemTapped?.Invoke(this, new ItemTappedEventArgs(item));
-    }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return header is Element element ? cells.Prepend(element) : cells;
     }
 
     void Change<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = null)

@@ -1,5 +1,4 @@
 // Stand-in for Microsoft.Maui.Controls: pages, their toolbar, appearing/disappearing, back button and navigation.
-using System.Windows.Input;
 using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui.Controls;
@@ -21,7 +20,6 @@ public class Page : VisualElement
     public bool IsBusy { get; set; }
     public INavigation Navigation { get; }
 
-    public event EventHandler Appearing;
     public event EventHandler Disappearing;
 
     public Task DisplayAlert(string title, string message, string cancel)
@@ -46,7 +44,6 @@ public class Page : VisualElement
             return;
         hasAppeared = true;
         OnAppearing();
-        Appearing?.Invoke(this, EventArgs.Empty);
         ShownChild?.SendAppearing();
     }
 
@@ -56,7 +53,6 @@ public class Page : VisualElement
             return;
         hasAppeared = false;
         ShownChild?.SendDisappearing();
-        OnDisappearing();
         Disappearing?.Invoke(this, EventArgs.Empty);
     }
 
@@ -71,10 +67,6 @@ public class Page : VisualElement
     internal virtual Page ShownChild => null;
 
     protected virtual void OnAppearing()
-    {
-    }
-
-    protected virtual void OnDisappearing()
     {
     }
 
@@ -202,17 +194,10 @@ public class NavigationPage : Page
             CurrentPage.SendAppearing();
         return Task.FromResult(page);
     }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return new[] { CurrentPage };
-    }
 }
 
 public class TabbedPage : Page
 {
-    static readonly BindableProperty SelectedItemProperty = BindableProperty.Create<object>("SelectedItem",
-        propertyChanged: (b, o, n) => ((TabbedPage)b).CurrentPage = n as Page);
     Page currentPage;
 
     public TabbedPage()
@@ -224,7 +209,7 @@ public class TabbedPage : Page
     public Color BarBackgroundColor { get; set; }
     public Color SelectedTabColor { get; set; }
     public Color UnselectedTabColor { get; set; }
-    public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+    public object SelectedItem { get => currentPage; set => CurrentPage = value as Page; }
 
     public Page CurrentPage
     {
@@ -239,25 +224,16 @@ public class TabbedPage : Page
             OnPropertyChanging();
             currentPage = value;
             OnPropertyChanged();
-            SelectedItem = value;
-            CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             if (shown)
                 value?.SendAppearing();
         }
     }
-
-    public event EventHandler CurrentPageChanged;
 
     internal override Page ShownChild => currentPage;
 
     public IPlatformElementConfiguration<T, TabbedPage> On<T>() where T : IConfigPlatform
     {
         return new PlatformElementConfiguration<T, TabbedPage>(this);
-    }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return currentPage == null ? Enumerable.Empty<Element>() : new[] { currentPage };
     }
 
     void OnChildrenChanged()
@@ -277,13 +253,11 @@ public class MenuItem : Element
 {
     public string Text { get; set; }
     public ImageSource IconImageSource { get; set; }
-    public ICommand Command { get; set; }
 
     public event EventHandler Clicked;
 
     public void Activate()
     {
-        Command?.Execute(null);
         Clicked?.Invoke(this, EventArgs.Empty);
     }
 }

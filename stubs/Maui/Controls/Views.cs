@@ -77,13 +77,8 @@ public class Entry : InputView
 {
     public TextAlignment HorizontalTextAlignment { get; set; }
 
-    public event EventHandler Completed;
-
-    public void SendCompleted()
-    {
-        if (IsEnabled)
-            Completed?.Invoke(this, EventArgs.Empty);
-    }
+    // The phone host types text without the keyboard's return key, so the event is never raised.
+    public event EventHandler Completed { add { } remove { } }
 }
 
 public class Editor : InputView
