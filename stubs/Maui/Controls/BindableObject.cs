@@ -16,13 +16,10 @@ public class PropertyChangingEventArgs : EventArgs
     public string PropertyName { get; }
 }
 
-public enum BindingMode
+internal enum BindingMode
 {
-    Default,
-    TwoWay,
     OneWay,
-    OneWayToSource,
-    OneTime
+    TwoWay
 }
 
 public sealed class BindableProperty
@@ -77,15 +74,15 @@ public class BindableObject : INotifyPropertyChanged
         }
     }
 
-    public object GetValue(BindableProperty property)
+    internal object GetValue(BindableProperty property)
     {
         return values.TryGetValue(property, out var value) ? value : property.DefaultValue;
     }
 
-    public void SetValue(BindableProperty property, object value)
+    internal void SetValue(BindableProperty property, object value)
     {
         // A value set by hand replaces a one-way binding, as in MAUI.
-        if (bindings.TryGetValue(property, out var binding) && binding.Mode is BindingMode.OneWay or BindingMode.OneTime)
+        if (bindings.TryGetValue(property, out var binding) && binding.Mode == BindingMode.OneWay)
         {
             binding.Unsubscribe();
             bindings.Remove(property);
@@ -107,9 +104,9 @@ public class BindableObject : INotifyPropertyChanged
         property.PropertyChanged?.Invoke(this, old, property.DefaultValue);
     }
 
-    public void SetBinding(BindableProperty targetProperty, BindingBase binding)
+    public void SetBinding(BindableProperty targetProperty, Binding binding)
     {
-        var expression = new BindingExpression(this, targetProperty, (Binding)binding);
+        var expression = new BindingExpression(this, targetProperty, binding);
         if (bindings.TryGetValue(targetProperty, out var old))
             old.Unsubscribe();
         bindings[targetProperty] = expression;
@@ -151,17 +148,17 @@ public class BindableObject : INotifyPropertyChanged
         OnPropertyChanged(nameof(BindingContext));
     }
 
-    protected virtual void OnBindingContextChanged()
+    internal virtual void OnBindingContextChanged()
     {
         BindingContextChanged?.Invoke(this, EventArgs.Empty);
     }
 
-    protected virtual void OnPropertyChanging([CallerMemberName] string propertyName = null)
+    internal void OnPropertyChanging([CallerMemberName] string propertyName = null)
     {
         PropertyChanging?.Invoke(this, new PropertyChangingEventArgs(propertyName));
     }
 
-    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
+    internal void OnPropertyChanged([CallerMemberName] string propertyName = null)
     {
         PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }

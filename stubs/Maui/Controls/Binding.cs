@@ -11,18 +11,11 @@ public interface IValueConverter
     object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture);
 }
 
-public abstract class BindingBase
+public sealed class Binding
 {
-    internal BindingMode Mode { get; set; }
-    internal string StringFormat { get; set; }
-}
-
-public sealed class Binding : BindingBase
-{
-    public Binding(string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null, object source = null)
+    public Binding(string path, IValueConverter converter = null, string stringFormat = null, object source = null)
     {
         Path = path;
-        Mode = mode;
         Converter = converter;
         StringFormat = stringFormat;
         Source = source;
@@ -30,6 +23,7 @@ public sealed class Binding : BindingBase
 
     internal string Path { get; }
     internal IValueConverter Converter { get; }
+    internal string StringFormat { get; }
     internal object Source { get; }
 
     // Reads the path from source; false when a part of the path can't be read.
@@ -109,20 +103,13 @@ sealed class BindingExpression
         this.binding = binding;
     }
 
-    public BindingMode Mode => binding.Mode == BindingMode.Default ? property.DefaultBindingMode : binding.Mode;
+    public BindingMode Mode => property.DefaultBindingMode;
 
     public void Apply()
     {
         Unsubscribe();
-        var mode = Mode;
         var source = binding.Source ?? target.BindingContext;
-        Action<INotifyPropertyChanged, string> subscribe = mode is BindingMode.OneWay or BindingMode.TwoWay ? Subscribe : null;
-        bool found = binding.TryGetValue(source, subscribe, out var value, out owner, out leaf);
-        if (mode == BindingMode.OneWayToSource)
-        {
-            ApplyToSource();
-            return;
-        }
+        bool found = binding.TryGetValue(source, Subscribe, out var value, out owner, out leaf);
         value = found ? binding.GetSourceValue(value, property.ReturnType) : property.DefaultValue;
         if (Binding.TryConvert(ref value, property.ReturnType))
             target.SetValueCore(property, value, true);
@@ -130,7 +117,7 @@ sealed class BindingExpression
 
     public void ApplyToSource()
     {
-        if (Mode is not (BindingMode.TwoWay or BindingMode.OneWayToSource) || owner == null || !leaf.CanWrite)
+        if (Mode != BindingMode.TwoWay || owner == null || !leaf.CanWrite)
             return;
         object value = target.GetValue(property);
         if (binding.Converter != null)

@@ -47,7 +47,7 @@ public class Element : BindableObject
             child.Parent = null;
     }
 
-    protected override void OnBindingContextChanged()
+    internal override void OnBindingContextChanged()
     {
         foreach (var child in logicalChildren.ToList())
             child.SetInheritedBindingContext(BindingContext);

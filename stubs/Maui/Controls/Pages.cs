@@ -38,7 +38,7 @@ public class Page : VisualElement
         return Alert.Show(title, null, all.ToArray());
     }
 
-    public void SendAppearing()
+    internal void SendAppearing()
     {
         if (hasAppeared)
             return;
@@ -47,7 +47,7 @@ public class Page : VisualElement
         ShownChild?.SendAppearing();
     }
 
-    public void SendDisappearing()
+    internal void SendDisappearing()
     {
         if (!hasAppeared)
             return;
@@ -136,9 +136,9 @@ sealed class NavigationProxy : INavigation
     public IReadOnlyList<Page> NavigationStack => NavigationPage?.NavigationStack ?? Array.Empty<Page>();
 
     public Task PushAsync(Page page) => Required.PushAsync(page);
-    public Task PushAsync(Page page, bool animated) => Required.PushAsync(page, animated);
+    public Task PushAsync(Page page, bool animated) => Required.PushAsync(page);
     public Task<Page> PopAsync() => Required.PopAsync();
-    public Task<Page> PopAsync(bool animated) => Required.PopAsync(animated);
+    public Task<Page> PopAsync(bool animated) => Required.PopAsync();
 }
 
 public class NavigationPage : Page
@@ -156,12 +156,7 @@ public class NavigationPage : Page
 
     internal override Page ShownChild => CurrentPage;
 
-    public Task PushAsync(Page page)
-    {
-        return PushAsync(page, true);
-    }
-
-    public Task PushAsync(Page page, bool animated)
+    internal Task PushAsync(Page page)
     {
         var shown = HasAppeared;
         if (shown)
@@ -175,11 +170,6 @@ public class NavigationPage : Page
     }
 
     public Task<Page> PopAsync()
-    {
-        return PopAsync(true);
-    }
-
-    public Task<Page> PopAsync(bool animated)
     {
         if (stack.Count == 1)
             return Task.FromResult<Page>(null);

@@ -96,7 +96,7 @@ public class Picker : View
         (b, o, n) => ((Picker)b).OnSelectedItemChanged(n));
     readonly ObservableCollection<string> items = new();
     IList itemsSource;
-    BindingBase itemDisplayBinding;
+    Binding itemDisplayBinding;
     bool resetting;
 
     public Picker()
@@ -130,7 +130,7 @@ public class Picker : View
         }
     }
 
-    public BindingBase ItemDisplayBinding
+    public Binding ItemDisplayBinding
     {
         get => itemDisplayBinding;
         set
@@ -162,9 +162,9 @@ public class Picker : View
 
     string GetDisplayText(object item)
     {
-        if (itemDisplayBinding is not Binding binding)
+        if (itemDisplayBinding == null)
             return item?.ToString();
-        return binding.TryGetValue(item, null, out var value, out _, out _) ? binding.GetSourceValue(value, typeof(string))?.ToString() : null;
+        return itemDisplayBinding.TryGetValue(item, null, out var value, out _, out _) ? itemDisplayBinding.GetSourceValue(value, typeof(string))?.ToString() : null;
     }
 
     void ClampSelectedIndex()
