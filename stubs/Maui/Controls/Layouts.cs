@@ -90,26 +90,9 @@ public class ContentView : View
     }
 }
 
-public class ScrollView : View
+// Nothing scrolls here: a scroll view shows all of its content.
+public class ScrollView : ContentView
 {
-    View content;
-
-    public View Content
-    {
-        get => content;
-        set
-        {
-            RemoveLogicalChild(content);
-            content = value;
-            AddLogicalChild(value);
-            OnPropertyChanged();
-        }
-    }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return content == null ? Enumerable.Empty<Element>() : new[] { content };
-    }
 }
 
 public class Frame : ContentView
