@@ -2,39 +2,20 @@
 // (see PhoneDevice), with the phone's own id kept in its data folder.
 using Plugin.DeviceInfo.Abstractions;
 
-namespace Plugin.DeviceInfo
+namespace Plugin.DeviceInfo;
+
+public static class CrossDeviceInfo
 {
-    public static class CrossDeviceInfo
+    public static IDeviceInfo Current { get; } = new PhoneDeviceInfo();
+
+    sealed class PhoneDeviceInfo : IDeviceInfo
     {
-        public static IDeviceInfo Current { get; } = new PhoneDeviceInfo();
+        public string Id => Microsoft.Maui.PhoneDevice.Id;
 
-        sealed class PhoneDeviceInfo : IDeviceInfo
-        {
-            public string Id => Microsoft.Maui.PhoneDevice.Id;
+        public string Model => Microsoft.Maui.Devices.DeviceInfo.Current.Model;
 
-            public string Model => Microsoft.Maui.Devices.DeviceInfo.Current.Model;
-
-            public Platform Platform => Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.Android
-                ? Platform.Android
-                : Platform.Unknown;
-        }
-    }
-}
-
-namespace Plugin.DeviceInfo.Abstractions
-{
-    public interface IDeviceInfo
-    {
-        string Id { get; }
-
-        string Model { get; }
-
-        Platform Platform { get; }
-    }
-
-    public enum Platform
-    {
-        Unknown,
-        Android
+        public Platform Platform => Microsoft.Maui.Devices.DeviceInfo.Current.Platform == Microsoft.Maui.Devices.DevicePlatform.Android
+            ? Platform.Android
+            : Platform.Unknown;
     }
 }

@@ -3,36 +3,23 @@
 using Microsoft.Maui;
 using Plugin.SecureStorage.Abstractions;
 
-namespace Plugin.SecureStorage
-{
-    public static class CrossSecureStorage
-    {
-        public static ISecureStorage Current { get; } = new PhoneSecureStorage();
+namespace Plugin.SecureStorage;
 
-        sealed class PhoneSecureStorage : ISecureStorage
+public static class CrossSecureStorage
+{
+    public static ISecureStorage Current { get; } = new PhoneSecureStorage();
+
+    sealed class PhoneSecureStorage : ISecureStorage
+    {
+        public string GetValue(string key, string defaultValue = null) =>
+            PhoneDevice.SecureStore.TryGet(key, out var value) ? value : defaultValue;
+
+        public bool SetValue(string key, string value)
         {
-            public string GetValue(string key, string defaultValue = null) =>
-                PhoneDevice.SecureStore.TryGet(key, out var value) ? value : defaultValue;
-
-            public bool SetValue(string key, string value)
-            {
-                PhoneDevice.SecureStore.Set(key, value);
-                return true;
-            }
-
-            public bool DeleteKey(string key) => PhoneDevice.SecureStore.Remove(key);
+            PhoneDevice.SecureStore.Set(key, value);
+            return true;
         }
-    }
-}
 
-namespace Plugin.SecureStorage.Abstractions
-{
-    public interface ISecureStorage
-    {
-        string GetValue(string key, string defaultValue = null);
-
-        bool SetValue(string key, string value);
-
-        bool DeleteKey(string key);
+        public bool DeleteKey(string key) => PhoneDevice.SecureStore.Remove(key);
     }
 }
