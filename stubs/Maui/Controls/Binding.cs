@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.Maui.Controls: bindings with a property path, mode, converter and string format.
+// Stand-in for Microsoft.Maui.Controls: bindings with a property path, converter, string format and source.
 using System.ComponentModel;
 using System.Globalization;
 using System.Reflection;
