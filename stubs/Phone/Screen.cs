@@ -43,18 +43,10 @@ public sealed class Screen
         return path;
     }
 
-    // The page under any popups: the top modal page, or the application's main page.
-    public static Page BasePage()
-    {
-        var root = Application.Current.MainPage;
-        var modals = root.Navigation.ModalStack;
-        return modals.Count > 0 ? modals[modals.Count - 1] : root;
-    }
-
     public Screen(IEnumerable<string> opened, IEnumerable<Exception> errors)
     {
         var popups = MopupService.Instance.PopupStack;
-        var path = Path(BasePage());
+        var path = Path(Application.Current.MainPage);
         var alerts = Alert.Open;
         numbered = popups.Count == 0 && alerts.Count == 0;
 
@@ -144,7 +136,7 @@ public sealed class Screen
         return WebUtility.HtmlDecode(shown).Split('\n', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
     }
 
-    static bool Tappable(Element element) => element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+    static bool Tappable(Element element) => element is View view && view.GestureRecognizers.Count > 0;
 
     void Add(List<Line> lines, int number, string line) => lines.Add(new Line(Numbered(number, line), number > 0));
 

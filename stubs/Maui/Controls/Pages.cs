@@ -1,5 +1,4 @@
 // Stand-in for Microsoft.Maui.Controls: pages, their toolbar, appearing/disappearing, back button and navigation.
-using System.Windows.Input;
 using Microsoft.Maui.Graphics;
 
 namespace Microsoft.Maui.Controls;
@@ -21,7 +20,6 @@ public class Page : VisualElement
     public bool IsBusy { get; set; }
     public INavigation Navigation { get; }
 
-    public event EventHandler Appearing;
     public event EventHandler Disappearing;
 
     public Task DisplayAlert(string title, string message, string cancel)
@@ -40,23 +38,21 @@ public class Page : VisualElement
         return Alert.Show(title, null, all.ToArray());
     }
 
-    public void SendAppearing()
+    internal void SendAppearing()
     {
         if (hasAppeared)
             return;
         hasAppeared = true;
         OnAppearing();
-        Appearing?.Invoke(this, EventArgs.Empty);
         ShownChild?.SendAppearing();
     }
 
-    public void SendDisappearing()
+    internal void SendDisappearing()
     {
         if (!hasAppeared)
             return;
         hasAppeared = false;
         ShownChild?.SendDisappearing();
-        OnDisappearing();
         Disappearing?.Invoke(this, EventArgs.Empty);
     }
 
@@ -74,18 +70,10 @@ public class Page : VisualElement
     {
     }
 
-    protected virtual void OnDisappearing()
-    {
-    }
-
-    // A modal page closes on back; any other page leaves it to the platform.
+    // A page leaves the back button to the platform unless it overrides this.
     protected virtual bool OnBackButtonPressed()
     {
-        var application = Application.Current;
-        if (application == null || !application.ModalPages.Contains(this))
-            return false;
-        Navigation.PopModalAsync();
-        return true;
+        return false;
     }
 }
 
@@ -114,16 +102,13 @@ public class ContentPage : Page
 public interface INavigation
 {
     IReadOnlyList<Page> NavigationStack { get; }
-    IReadOnlyList<Page> ModalStack { get; }
     Task PushAsync(Page page);
     Task PushAsync(Page page, bool animated);
     Task<Page> PopAsync();
     Task<Page> PopAsync(bool animated);
-    Task PushModalAsync(Page page);
-    Task<Page> PopModalAsync();
 }
 
-// A page's Navigation: the stack of the NavigationPage it is in, and the application's modal stack.
+// A page's Navigation: the stack of the NavigationPage it is in.
 sealed class NavigationProxy : INavigation
 {
     readonly Page page;
@@ -149,14 +134,11 @@ sealed class NavigationProxy : INavigation
     NavigationPage Required => NavigationPage ?? throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
 
     public IReadOnlyList<Page> NavigationStack => NavigationPage?.NavigationStack ?? Array.Empty<Page>();
-    public IReadOnlyList<Page> ModalStack => Application.Current?.ModalPages ?? (IReadOnlyList<Page>)Array.Empty<Page>();
 
     public Task PushAsync(Page page) => Required.PushAsync(page);
-    public Task PushAsync(Page page, bool animated) => Required.PushAsync(page, animated);
+    public Task PushAsync(Page page, bool animated) => Required.PushAsync(page);
     public Task<Page> PopAsync() => Required.PopAsync();
-    public Task<Page> PopAsync(bool animated) => Required.PopAsync(animated);
-    public Task PushModalAsync(Page page) => Application.Current.PushModal(page);
-    public Task<Page> PopModalAsync() => Application.Current.PopModal();
+    public Task<Page> PopAsync(bool animated) => Required.PopAsync();
 }
 
 public class NavigationPage : Page
@@ -174,12 +156,7 @@ public class NavigationPage : Page
 
     internal override Page ShownChild => CurrentPage;
 
-    public Task PushAsync(Page page)
-    {
-        return PushAsync(page, true);
-    }
-
-    public Task PushAsync(Page page, bool animated)
+    internal Task PushAsync(Page page)
     {
         var shown = HasAppeared;
         if (shown)
@@ -194,11 +171,6 @@ public class NavigationPage : Page
 
     public Task<Page> PopAsync()
     {
-        return PopAsync(true);
-    }
-
-    public Task<Page> PopAsync(bool animated)
-    {
         if (stack.Count == 1)
             return Task.FromResult<Page>(null);
         var page = CurrentPage;
@@ -212,30 +184,10 @@ public class NavigationPage : Page
             CurrentPage.SendAppearing();
         return Task.FromResult(page);
     }
-
-    // Back goes first to the current page, then pops it.
-    protected override bool OnBackButtonPressed()
-    {
-        if (CurrentPage.SendBackButtonPressed())
-            return true;
-        if (stack.Count > 1)
-        {
-            PopAsync();
-            return true;
-        }
-        return base.OnBackButtonPressed();
-    }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return new[] { CurrentPage };
-    }
 }
 
 public class TabbedPage : Page
 {
-    static readonly BindableProperty SelectedItemProperty = BindableProperty.Create<object>("SelectedItem",
-        propertyChanged: (b, o, n) => ((TabbedPage)b).CurrentPage = n as Page);
     Page currentPage;
 
     public TabbedPage()
@@ -247,7 +199,7 @@ public class TabbedPage : Page
     public Color BarBackgroundColor { get; set; }
     public Color SelectedTabColor { get; set; }
     public Color UnselectedTabColor { get; set; }
-    public object SelectedItem { get => GetValue(SelectedItemProperty); set => SetValue(SelectedItemProperty, value); }
+    public object SelectedItem { get => currentPage; set => CurrentPage = value as Page; }
 
     public Page CurrentPage
     {
@@ -262,33 +214,16 @@ public class TabbedPage : Page
             OnPropertyChanging();
             currentPage = value;
             OnPropertyChanged();
-            SelectedItem = value;
-            CurrentPageChanged?.Invoke(this, EventArgs.Empty);
             if (shown)
                 value?.SendAppearing();
         }
     }
-
-    public event EventHandler CurrentPageChanged;
 
     internal override Page ShownChild => currentPage;
 
     public IPlatformElementConfiguration<T, TabbedPage> On<T>() where T : IConfigPlatform
     {
         return new PlatformElementConfiguration<T, TabbedPage>(this);
-    }
-
-    // Back goes to the current tab first.
-    protected override bool OnBackButtonPressed()
-    {
-        if (currentPage != null && currentPage.SendBackButtonPressed())
-            return true;
-        return base.OnBackButtonPressed();
-    }
-
-    public override IEnumerable<Element> GetVisualChildren()
-    {
-        return currentPage == null ? Enumerable.Empty<Element>() : new[] { currentPage };
     }
 
     void OnChildrenChanged()
@@ -308,13 +243,11 @@ public class MenuItem : Element
 {
     public string Text { get; set; }
     public ImageSource IconImageSource { get; set; }
-    public ICommand Command { get; set; }
 
     public event EventHandler Clicked;
 
     public void Activate()
     {
-        Command?.Execute(null);
         Clicked?.Invoke(this, EventArgs.Empty);
     }
 }
