@@ -69,9 +69,16 @@ namespace SymeRia.Tests
             Assert.Contains("== Schedule ==", Restart());
             Assert.True(StoredToken().Expires > DateTime.Now);
 
-            // The server no longer accepts the refresh token (its secret changed): the stored login is dropped.
+            // The server no longer accepts the refresh token (its secret changed): the stored login is dropped,
+            // on resume as on a start.
             ExpireStoredToken();
             State.TokenSecret = "another secret";
+            Assert.Contains("Requirements:", Run("resume"));
+            Assert.Null(StoredToken());
+
+            Assert.Contains("== Schedule ==", LogIn());
+            ExpireStoredToken();
+            State.TokenSecret = "a third secret";
             Assert.Contains("Requirements:", Restart());
             Assert.Null(StoredToken());
         }

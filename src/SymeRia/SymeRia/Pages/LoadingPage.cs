@@ -169,6 +169,8 @@ public class LoadingPage : ContentPage
                 }
                 App.Ilm.ShowMainPage();
             }
+            else
+                App.Ilm.Logout(false);
 
         }    
     }
