@@ -154,5 +154,5 @@ namespace SymeRia.Server
         public Dictionary<string, int> Unread = new Dictionary<string, int>();
     }
 
-    public class ChatUser { public string userId, displayName; public List<string> DeviceKeys = new List<string>(); }
+    public class ChatUser { public string userId, displayName; }
 }

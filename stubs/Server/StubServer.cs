@@ -417,11 +417,8 @@ namespace SymeRia.Server
                 var id = Str(await Body(c.Request), "userId");
                 if (string.IsNullOrEmpty(id))
                     return Results.Text("{\"status\":\"error\",\"response\":\"userId is required\"}", "application/json", statusCode: 400);
-                if (!st.ChatUsers.TryGetValue(id, out var user))
-                    st.ChatUsers[id] = user = new ChatUser { userId = id };
-                var key = NewKey();
-                user.DeviceKeys.Add(key);
-                return Json(new { deviceKey = key });
+                ChatUserNamed(st, id);
+                return Json(new { deviceKey = Token(st, "chat", id, DateTime.MaxValue) });
             });
 
             chat.MapPost("user/update", async (HttpContext c) =>
@@ -504,7 +501,8 @@ namespace SymeRia.Server
 
         static string Span(DateTime start, DateTime end) => start.ToString("h:mm tt", Inv) + " - " + end.ToString("h:mm tt", Inv);
 
-        // The chat user whose credential, base64("phone:deviceKey"), this is; else null.
+        // The chat user whose credential, base64("phone:deviceKey"), this is; else null. A device key is a token of kind
+        // "chat" that never expires, so a credential outlives a restart and its chat user is made again on demand.
         static ChatUser ChatUserOf(ServerState st, string credential)
         {
             string[] parts;
@@ -516,7 +514,14 @@ namespace SymeRia.Server
             {
                 return null;
             }
-            return parts.Length == 2 && st.ChatUsers.TryGetValue(parts[0], out var user) && user.DeviceKeys.Contains(parts[1]) ? user : null;
+            return parts.Length == 2 && TokenPhone(st, "chat", parts[1]) == parts[0] ? ChatUserNamed(st, parts[0]) : null;
+        }
+
+        static ChatUser ChatUserNamed(ServerState st, string id)
+        {
+            if (!st.ChatUsers.TryGetValue(id, out var user))
+                st.ChatUsers[id] = user = new ChatUser { userId = id };
+            return user;
         }
 
         static Employee Me(HttpContext c) => (Employee)c.Items["me"];

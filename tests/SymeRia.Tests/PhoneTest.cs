@@ -20,8 +20,7 @@ namespace SymeRia.Tests
 
         protected PhoneTest()
         {
-            Server = StubServer.Build(new[] { "--urls", $"http://127.0.0.1:{Port}" });
-            Server.StartAsync().Wait();
+            StartServer();
             Phone = new CommandRunner(DataFolder);
             StartScreen = Phone.Run("");
         }
@@ -75,12 +74,30 @@ namespace SymeRia.Tests
             return Run("");
         }
 
+        // Stops the stand-in server and starts a fresh one, seeded again from its data, on the same port.
+        protected void RestartServer()
+        {
+            StopServer();
+            StartServer();
+        }
+
         public void Dispose()
         {
             Phone.Dispose();
+            StopServer();
+            Directory.Delete(DataFolder, true);
+        }
+
+        void StartServer()
+        {
+            Server = StubServer.Build(new[] { "--urls", $"http://127.0.0.1:{Port}" });
+            Server.StartAsync().Wait();
+        }
+
+        void StopServer()
+        {
             Server.StopAsync().Wait();
             ((IDisposable)Server).Dispose();
-            Directory.Delete(DataFolder, true);
         }
 
         static int FreePort()

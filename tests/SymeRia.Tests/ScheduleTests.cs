@@ -135,8 +135,13 @@ namespace SymeRia.Tests
             var user = State.ChatUsers[Carla];
             Assert.Equal("Carla Diaz", user.displayName);
             Assert.Contains("== Chat ==\nweb: https://webchat-host.example/sidebox.html?request=" + State.ChatSessions.Single(s => s.Value == Carla).Key, screen);
-            Assert.Equal(user.DeviceKeys.Single(), CrossSecureStorage.Current.GetValue("ALUserDeviceKey_" + Carla));
+            Assert.NotNull(CrossSecureStorage.Current.GetValue("ALUserDeviceKey_" + Carla));
 
+            Assert.Contains("*Schedule", Run("back"));
+            // The stored chat credential still opens the chat after the server and the phone have restarted.
+            RestartServer();
+            Restart();
+            Assert.Contains("== Chat ==\nweb: https://webchat-host.example/sidebox.html?request=", Run("tap Chat"));
             Assert.Contains("*Schedule", Run("back"));
             screen = Run("tap Info");
             while (!screen.Contains("Got It"))
