@@ -417,7 +417,6 @@ namespace SymeRia.Server
                 var id = Str(await Body(c.Request), "userId");
                 if (string.IsNullOrEmpty(id))
                     return Results.Text("{\"status\":\"error\",\"response\":\"userId is required\"}", "application/json", statusCode: 400);
-                ChatUserNamed(st, id);
                 return Json(new { deviceKey = Token(st, "chat", id, DateTime.MaxValue) });
             });
 
@@ -514,13 +513,10 @@ namespace SymeRia.Server
             {
                 return null;
             }
-            return parts.Length == 2 && TokenPhone(st, "chat", parts[1]) == parts[0] ? ChatUserNamed(st, parts[0]) : null;
-        }
-
-        static ChatUser ChatUserNamed(ServerState st, string id)
-        {
-            if (!st.ChatUsers.TryGetValue(id, out var user))
-                st.ChatUsers[id] = user = new ChatUser { userId = id };
+            if (parts.Length != 2 || TokenPhone(st, "chat", parts[1]) != parts[0])
+                return null;
+            if (!st.ChatUsers.TryGetValue(parts[0], out var user))
+                st.ChatUsers[parts[0]] = user = new ChatUser { userId = parts[0] };
             return user;
         }
 
