@@ -9,7 +9,7 @@ public static class Crashes
     // Asked for attachments when a crash report is sent; the stand-in sends none, so it only keeps the callback.
     public static GetErrorAttachmentsCallback GetErrorAttachments { get; set; }
 
-    public static void TrackError(Exception exception, IDictionary<string, string> properties)
+    public static void TrackError(Exception exception, IDictionary<string, string> properties, params ErrorAttachmentLog[] attachments)
     {
         Console.Error.WriteLine("AppCenter error: " + exception.GetType().Name + ": " + exception.Message);
         if (properties != null)
@@ -18,6 +18,10 @@ public static class Crashes
             {
                 Console.Error.WriteLine("    " + property.Key + " = " + property.Value);
             }
+        }
+        foreach (var attachment in attachments)
+        {
+            Console.Error.WriteLine("    attachment " + attachment.FileName + ": " + attachment.Text);
         }
     }
 }
