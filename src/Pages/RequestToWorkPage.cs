@@ -164,7 +164,10 @@ public class RequestToWorkPage : ContentPage
 
         pickerFromTime.PropertyChanged += (s, e) =>
         {
-            pickerToTime.Time = pickerFromTime.Time;
+            if (e.PropertyName == TimePicker.TimeProperty.PropertyName)
+            {
+                pickerToTime.Time = pickerFromTime.Time;
+            }
         };
         gridTime.Add(new StackLayout
         {
@@ -342,7 +345,7 @@ public class RequestToWorkPage : ContentPage
     async void BtnSendMessage_Clicked(object sender, EventArgs e)
     {
         bool isReady = false;
-        if (pickerFromTime.Time > pickerToTime.Time)
+        if (gridTime.IsVisible && pickerFromTime.Time >= pickerToTime.Time)
         {
             isReady = true;
             await DisplayAlert("Notice", "To Time must be greater than From Time", "OK");
@@ -367,9 +370,9 @@ public class RequestToWorkPage : ContentPage
             {
                 model.From = $" from {pickerFromTime.Time.ToString()} to {pickerToTime.Time.ToString()}";
             }
-            var accept = await DisplayAlert("Confirm Message", $"You are about to send this request to work to other employees.\nAre you sure you want to continue?", "No", "Yes");
+            var accept = await DisplayAlert("Confirm Message", $"You are about to send this request to work to other employees.\nAre you sure you want to continue?", "Yes", "No");
 
-            if (!accept)
+            if (accept)
             {
                 if (!isCallingAPI)
                 {

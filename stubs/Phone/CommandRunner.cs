@@ -67,7 +67,7 @@ public sealed class CommandRunner : IDisposable
             return null;
         }
         var rest = string.Join(" ", words.Skip(1));
-        if (Alert.Open.Count > 0 && words[0] != "answer")
+        if (Alert.Open.Count > 0 && words[0] != "answer" && words[0] != "back")
         {
             return "an alert is open: answer it";
         }
@@ -202,9 +202,16 @@ public sealed class CommandRunner : IDisposable
         };
     }
 
-    // The back button: the top popup or page may take it (OnBackButtonPressed); if not, it is popped.
+    // The back button: it dismisses an open alert (answered with no button); else the top popup or page may take it
+    // (OnBackButtonPressed); if not, it is popped.
     void Back()
     {
+        var alert = Alert.Open.LastOrDefault();
+        if (alert != null)
+        {
+            alert.Answer(null);
+            return;
+        }
         var popups = MopupService.Instance.PopupStack;
         if (popups.Count > 0)
         {

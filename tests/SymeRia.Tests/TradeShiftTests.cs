@@ -156,10 +156,16 @@ namespace SymeRia.Tests
             OpenTab(Day(7));
             Run("tap Request To Work");
             Assert.Contains("Please enter a reason for this request to work", Run("tap Send Message"));
-            Run("answer OK", "tap Specific Time", "time 5 18:00", "time 6 12:00", "type 7 I can cover an evening");
+            // From and To both start at 08:00: an empty window is refused too.
+            Run("answer OK", "tap Specific Time", "type 7 I can cover an evening");
+            Assert.Contains("To Time must be greater than From Time", Run("tap Send Message"));
+            Run("answer OK", "time 5 18:00", "time 6 12:00");
             Assert.Contains("To Time must be greater than From Time", Run("tap Send Message"));
             Assert.Contains("Are you sure you want to continue?", Run("answer OK", "time 6 20:00", "tap Send Message"));
-            Assert.Contains("-- alert: Message Sent --", Run("answer Yes"));
+            // Dismissing the question with the back key sends nothing.
+            Assert.Contains("== Request To Work ==", Run("back"));
+            Assert.DoesNotContain(State.Messages, m => m.MsgSubject == "request to work");
+            Assert.Contains("-- alert: Message Sent --", Run("tap Send Message", "answer Yes"));
             // Only Erin (104) works in Downtown between 18:00 and 20:00 that day.
             var sent = State.Messages.Where(m => m.MsgSubject == "request to work").ToList();
             Assert.Equal(new[] { 104 }, sent.Select(m => m.EmployeeID));
