@@ -709,7 +709,7 @@ namespace SymeRia.Pages
                     }
                     else if (checkResult == "HasRequested")
                     {
-                        if (!await DisplayAlert("Cancel Request", "You have already requested this shift. Do you want to cancel your request?", "No", "Yes"))
+                        if (await DisplayAlert("Cancel Request", "You have already requested this shift. Do you want to cancel your request?", "Yes", "No"))
                         {
                             var serviceResult2 = await ServiceController.PostCancelShiftRequest<string>(this, item);
                             if (serviceResult2.IsOK)
@@ -768,7 +768,7 @@ namespace SymeRia.Pages
                     }
                     else
                     {
-                        if (!await DisplayAlert("Post Shift?", "Are you sure you want to post this shift to be picked up by other employees?", "No", "Yes"))
+                        if (await DisplayAlert("Post Shift?", "Are you sure you want to post this shift to be picked up by other employees?", "Yes", "No"))
                         {
                             postShift(item);
                         }

@@ -63,6 +63,26 @@ namespace SymeRia.Tests
         }
 
         [Fact]
+        public void PostingClosesThePageWhenNoOneIsNotifiedAndADismissedQuestionIsANo()
+        {
+            OpenTab(Day(8));
+            Assert.DoesNotContain("Posting Shift", Run("tap 11", "back"));
+            Run("tap 11", "answer Yes", "tap Submit", "answer OK");
+            Assert.Contains("== Trade Shifts ==", Run("back"));
+            Assert.True(State.Shifts.Single(s => s.ScheduleID == 1007).Posted);
+            Assert.DoesNotContain(State.Messages, m => m.MsgSubject == "Shift available");
+
+            // Dan, the Airport's other cashier, works with Alice on day 12: there is no one to notify.
+            foreach (var dan in State.Shifts.Where(s => s.ScheduleID == 5006))
+            {
+                (dan.Date, dan.StartTime, dan.EndTime) = (dan.Date.AddDays(4), dan.StartTime.AddDays(4), dan.EndTime.AddDays(4));
+            }
+            Run("date 9 " + Day(12), "tap 11", "answer Yes", "tap Submit");
+            Assert.Contains("== Trade Shifts ==", Run("answer OK"));
+            Assert.True(State.Shifts.Single(s => s.ScheduleID == 2002).Posted);
+        }
+
+        [Fact]
         public void PostingIsRefusedForAPastShiftAndForADayOff()
         {
             // A week that began yesterday, with Alice's first shift yesterday, so a past shift shows on any weekday.

@@ -146,7 +146,7 @@ namespace ZalraTia.Pages
                             notifyModel.Break5IsPaid = model.Break5IsPaid;
                         }
 
-                        if (await DisplayAlert("Notice", "Would you like to notify available " + model.JobName + " employees about the posted shift?", "No", "Yes"))
+                        if (!await DisplayAlert("Notice", "Would you like to notify available " + model.JobName + " employees about the posted shift?", "Yes", "No"))
                         {
                             if (Navigation.NavigationStack.Count > 0) await Navigation.PopAsync();
                         }
@@ -157,7 +157,15 @@ namespace ZalraTia.Pages
                             {
                                 if (Navigation.NavigationStack.Count > 0) await Navigation.PopAsync();
                             }
+                            else
+                            {
+                                if (Navigation.NavigationStack.Count > 0) await Navigation.PopAsync();
+                            }
                         }
+                    }
+                    else
+                    {
+                        if (Navigation.NavigationStack.Count > 0) await Navigation.PopAsync();
                     }
                 }
             }
