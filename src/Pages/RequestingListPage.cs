@@ -714,7 +714,9 @@ namespace SymeRia.Pages
                             var serviceResult2 = await ServiceController.PostCancelShiftRequest<string>(this, item);
                             if (serviceResult2.IsOK)
                             {
+                                App.IsShiftChanged = true;
                                 await DisplayAlert("Notice", "Your request for this shift has been canceled", "OK");
+                                OnAppearing();
                             }
                         }
                     }

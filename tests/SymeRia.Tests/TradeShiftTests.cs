@@ -121,12 +121,12 @@ namespace SymeRia.Tests
         {
             OpenTab(Day(4));
             Assert.Contains("Do you want to cancel your request?", Run("tap 13"));
-            Run("answer No");
+            Run("answer No", "tap 13", "back");
             Assert.Contains(State.ShiftRequests, r => r.ScheduleID == 4003 && r.EmployeeID == 101);
 
             Run("tap 13");
             Assert.Contains("Your request for this shift has been canceled", Run("answer Yes"));
-            Run("answer OK");
+            Assert.Contains("11:00 to 19:00 | Harbor Diner Downtown | Cashier | Available", Run("answer OK"));
             Assert.DoesNotContain(State.ShiftRequests, r => r.ScheduleID == 4003 && r.EmployeeID == 101);
         }
 
