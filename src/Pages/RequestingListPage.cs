@@ -154,6 +154,7 @@ namespace SymeRia.Pages
                         }
                     },
                     availableShiftListView,
+                    lblNotAvailable,
                 }
             };
 
@@ -239,6 +240,7 @@ namespace SymeRia.Pages
                     horizontalAvailableShiftHeader,
                 }
             }, 0, 0);
+            contentGrid.Add(ai, 0, 0);
             contentGrid.Add(mainLayout, 0, 1);
 
             Content = contentGrid;
@@ -401,10 +403,9 @@ namespace SymeRia.Pages
             if (!isCallingAPI)
             {
                 await GetData();
+                ai.IsVisible = false;
             }
             #endregion
-
-            ai.IsVisible = false;
         }
 
         private async Task GetData()
