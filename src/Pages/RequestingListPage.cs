@@ -751,6 +751,8 @@ namespace SymeRia.Pages
         public static DateTime getFirstDateOfWeek(DateTime date)
         {
             int diff = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - date.DayOfWeek;
+            if (diff > 0)
+                diff -= 7;
             return date.AddDays(diff);
         }
 
