@@ -161,7 +161,8 @@ namespace SymeRia.Tests
 
             Assert.Contains("Can't request this shift", Run("tap 4"));
             Assert.Contains("Request this shift?", Run("answer OK", "tap 6"));
-            Assert.Contains("== Request To Pick Shift ==", Run("answer Yes"));
+            Assert.Contains("== Other Employees' Schedules ==", Run("back"));
+            Assert.Contains("== Request To Pick Shift ==", Run("tap 6", "answer Yes"));
             Assert.Contains("Your request has been submitted to Carla Diaz", Run("type 1 Can I take your Tuesday?", "tap Send Request"));
             var message = State.Messages.Single(m => m.EmployeeID == 103 && m.MsgSubject == "You have a request for direct shift trade");
             Assert.Contains("Can I take your Tuesday?", message.MsgBody);

@@ -117,6 +117,7 @@ namespace SymeRia.Pages
             ///        |__Sort lbl
             ///        |__pickerSort
             ///   |__RosterListView
+            ///   |__lblNoEmployee
             ///
 
             layoutMain.Children.Add(new Label
@@ -165,6 +166,7 @@ namespace SymeRia.Pages
             pickerSort.SelectedIndexChanged += PickerSort_SelectedIndexChanged;
 
             layoutMain.Children.Add(rosterListView);
+            layoutMain.Children.Add(lblNoEmployee);
 
             layoutRelativeContent.Children.Add(layoutMain,
                 Microsoft.Maui.Controls.Compatibility.Constraint.Constant(0),
@@ -239,7 +241,7 @@ namespace SymeRia.Pages
                     }
                     else    // if not, go to Request Page
                     {
-                        bool isCancel = await DisplayAlert("Confirm", "Request this shift?", "No", "Yes");
+                        bool isCancel = !await DisplayAlert("Confirm", "Request this shift?", "Yes", "No");
                         if (!isCancel)
                         {
                             selectedModel.CompanyID = model.CompanyID;
@@ -331,6 +333,7 @@ namespace SymeRia.Pages
                         else
                         {
                             await DisplayAlert("Oops! Something went wrong", "Can't get unit list. Please try again later", "OK");
+                            return;
                         }
                     }
                     else
