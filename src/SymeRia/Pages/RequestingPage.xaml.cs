@@ -192,7 +192,7 @@ public class RequestingPage : ContentPage
         ServiceResult<string> sr = await ServiceController.PostGetRequestedEmployeeList<string>(this, model);
         if (sr.IsOK)
         {
-            lblRequest.Text += sr.Result.Replace("\"", "");
+            lblRequest.Text = "Requested by: " + sr.Result.Replace("\"", "");
         }
     }
 
@@ -259,5 +259,6 @@ public class RequestingPage : ContentPage
                 ai.IsVisible = false;
             }
         }
+        btnSubmit.IsEnabled = true;
     }
 }

@@ -180,7 +180,7 @@ public class RequestToTradePage : ContentPage
 
     private async void BtnSend_Clicked(object sender, EventArgs e)
     {
-
+        btnSend.IsEnabled = false;
         loadingIndicator.IsVisible = true;
 
         model.Comments = string.IsNullOrEmpty(editorMessage.Text) ? "" : editorMessage.Text;
@@ -202,6 +202,7 @@ public class RequestToTradePage : ContentPage
         }
 
         loadingIndicator.IsVisible = false;
+        btnSend.IsEnabled = true;
     }
 
 }
