@@ -452,7 +452,7 @@ namespace SymeRia.Pages
         async Task<DateTime> getFirstDateofWeek()
         {
             DateTime result = new DateTime();
-            var serviceResult = await ServiceController.GetFirstDateOfBusinessWeek<DateTime>(this, DateTime.Now.ToString("MM-dd-yyyy"));
+            var serviceResult = await ServiceController.GetFirstDateOfBusinessWeek<DateTime>(this, DateTime.Now.ToString("MM-dd-yyyy", CultureInfo.InvariantCulture));
             if (serviceResult.IsOK)
             {
                 result = serviceResult.Result;
@@ -468,7 +468,7 @@ namespace SymeRia.Pages
         async Task getEmployeeSchedule(DateTime firstDateOfCurrentWeek, DateTime lastDateOfNextWeek)
         {
             var serviceResult = await ServiceController.GetEmployeeSchedule<List<ScheduleModel>>(this,
-                                                  firstDateOfCurrentWeek.ToString("MM-dd-yyyy"), lastDateOfNextWeek.ToString("MM-dd-yyyy"));
+                                                  firstDateOfCurrentWeek.ToString("MM-dd-yyyy", CultureInfo.InvariantCulture), lastDateOfNextWeek.ToString("MM-dd-yyyy", CultureInfo.InvariantCulture));
             if (serviceResult.IsOK)
             {
                 scheduleModelList = serviceResult.Result;
@@ -646,7 +646,7 @@ namespace SymeRia.Pages
         async Task getAvailableShift(DateTime firstDateOfCurrentWeek, DateTime lastDateOfNextWeek)
         {
             var serviceResult = await ServiceController.GetAvailableShift<List<AvailableShiftModel>>(this,
-                                                  firstDateOfCurrentWeek.ToString("MM-dd-yyyy"), lastDateOfNextWeek.ToString("MM-dd-yyyy"));
+                                                  firstDateOfCurrentWeek.ToString("MM-dd-yyyy", CultureInfo.InvariantCulture), lastDateOfNextWeek.ToString("MM-dd-yyyy", CultureInfo.InvariantCulture));
             if (serviceResult.IsOK)
             {
                 availableShiftModelList = serviceResult.Result;

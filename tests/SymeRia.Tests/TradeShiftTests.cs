@@ -83,6 +83,22 @@ namespace SymeRia.Tests
         }
 
         [Fact]
+        public void PostingFromAPhoneInSpanishStillAsksWhomToNotify()
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("es-ES");
+            try
+            {
+                OpenTab(Day(7));
+                Run("tap 11", "answer Yes", "tap Submit");
+                Assert.Contains("Would you like to notify available Cook employees", Run("answer OK"));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
+        }
+
+        [Fact]
         public void PostingIsRefusedForAPastShiftAndForADayOff()
         {
             // A week that began yesterday, with Alice's first shift yesterday, so a past shift shows on any weekday.

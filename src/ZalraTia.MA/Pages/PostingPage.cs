@@ -1,4 +1,5 @@
 using CommunityToolkit.Maui.Markup;
+using System.Globalization;
 using SymeRia;
 using SymeRia.Helpers;
 using SymeRia.Models;
@@ -112,7 +113,7 @@ namespace ZalraTia.Pages
                 await DisplayAlert("Shift posting successfully", "Your shift has been posted.", "OK");
                 if (refeshPage)
                 {
-                    var result = await ServiceController.GetNotifiedEmployee<List<ScheduleModel>>(this, model.CompanyID, model.UnitID, model.EmployeeID, model.JobID, model.BusinessDate.ToString("MM-dd-yyyy"), model.StartTime.ToString("MM-dd-yyyy hh:mm tt"), model.EndTime.ToString("MM-dd-yyyy hh:mm tt"));
+                    var result = await ServiceController.GetNotifiedEmployee<List<ScheduleModel>>(this, model.CompanyID, model.UnitID, model.EmployeeID, model.JobID, model.BusinessDate.ToString("MM-dd-yyyy", CultureInfo.InvariantCulture), model.StartTime.ToString("MM-dd-yyyy hh:mm tt", CultureInfo.InvariantCulture), model.EndTime.ToString("MM-dd-yyyy hh:mm tt", CultureInfo.InvariantCulture));
                     if (result.IsOK && result.Result != null && result.Result.Count > 0)
                     {
                         listNotify = result.Result;

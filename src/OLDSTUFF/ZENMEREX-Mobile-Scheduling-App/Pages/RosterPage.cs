@@ -393,7 +393,7 @@ namespace SymeRia.Pages
         {
             isCallingAPI = true;
 
-            var res = await ServiceController.GetEmployeeWorkingOnDate<List<ScheduleModel>>(this, model.CompanyID, UnitID, currentDate.ToString("MM-dd-yyyy"));
+            var res = await ServiceController.GetEmployeeWorkingOnDate<List<ScheduleModel>>(this, model.CompanyID, UnitID, currentDate.ToString("MM-dd-yyyy", System.Globalization.CultureInfo.InvariantCulture));
             if (res.IsOK)
             {
                 scheduleModelList = res.Result;
