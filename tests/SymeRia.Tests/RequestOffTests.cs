@@ -19,6 +19,8 @@ namespace SymeRia.Tests
             Assert.Contains("07:00 - 10:00", screen);
             Assert.Contains("Car inspection | Status: | Denied", screen);
             Assert.DoesNotContain("Family wedding", screen);
+            Assert.Contains("Request off has been disabled by your manager.", Run("tap New Request Off"));
+            Run("answer OK");
 
             screen = Run("pick 8 Harbor Diner Downtown");
             screen = Run("tap " + Number(screen, "Family wedding", "button: Cancel"));

@@ -202,13 +202,14 @@ public class RequestOffListPage : ContentPage
         }
     }
 
-    private void PickerUnit_SelectedIndexChanged(object sender, EventArgs e)
+    private async void PickerUnit_SelectedIndexChanged(object sender, EventArgs e)
     {
         UnitID = (short)unitList[pickerUnit.SelectedIndex].UnitID;
         if (requestOffModelList.Count > 0)
         {
             SortRequestOffList();
         }
+        await getRequestOffSetting();
     }
 
     void SortRequestOffList()
