@@ -140,7 +140,7 @@ public class RequestOffListPage : ContentPage
             }),
             Constraint.RelativeToParent((parent) =>
             {
-                return (App.DeviceHeight / 3) - (loadingIndicator.Measure(parent.Width, parent.Height).Request.Width / 2);
+                return (App.DeviceHeight / 3) - (loadingIndicator.Measure(parent.Width, parent.Height).Request.Height / 2);
             }));
         layoutRelativeContent.Children.Add(
             lblNoRequestOff,
@@ -220,6 +220,7 @@ public class RequestOffListPage : ContentPage
         {
             groupedRequestOff.Add(new Grouping<string, RequestOffModel>(group.Key, group.OrderBy(i => i.FromDate).ToList()));
         }
+        lblNoRequestOff.IsVisible = groupedRequestOff.Count == 0;
     }
     #endregion
 
@@ -249,8 +250,8 @@ public class RequestOffListPage : ContentPage
             {
                 pickerUnit.Items.Add(unit.UnitName);
             }
+            pickerUnit.SelectedIndex = 0;
         }
-        pickerUnit.SelectedIndex = 0;
         layoutUnit.IsVisible = (pickerUnit.Items.Count > 1);
         await getRequestOffList();
         await getRequestOffSetting();
