@@ -254,7 +254,10 @@ public class RequestOffPage : ContentPage
 
         pickerFromTime.PropertyChanged += (s, e) =>
         {
-            pickerToTime.Time = pickerFromTime.Time;
+            if (e.PropertyName == TimePicker.TimeProperty.PropertyName)
+            {
+                pickerToTime.Time = pickerFromTime.Time;
+            }
         };
 
         StackLayout fromTimeStack = new StackLayout

@@ -112,7 +112,12 @@ public sealed class CommandRunner : IDisposable
             case "time":
                 return DoWith(words, (control, value) =>
                     control.Target is TimePicker picker && DateTime.TryParseExact(value, new[] { "HH:mm", "H:mm" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out var time)
-                        ? () => picker.Time = time.TimeOfDay
+                        ? () =>
+                        {
+                            picker.Focus();
+                            picker.Time = time.TimeOfDay;
+                            picker.Unfocus();
+                        }
                         : null);
             case "back":
                 ui.Post(_ => Back(), null);

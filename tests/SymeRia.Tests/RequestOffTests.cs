@@ -49,7 +49,8 @@ namespace SymeRia.Tests
             // Specific Time is offered while From and To are still today's date, as the page opens.
             screen = Run("tap New Request Off", "tap Specific Time");
             Assert.DoesNotContain("This mode is only enabled", screen);
-            screen = Run("date 4 " + Day(17), "time 6 10:00", "time 7 14:00", "type 8 Doctor", "tap Submit", "answer OK");
+            // Opening From Time again and keeping its time leaves To Time as it was set.
+            screen = Run("date 4 " + Day(17), "time 6 10:00", "time 7 14:00", "time 6 10:00", "type 8 Doctor", "tap Submit", "answer OK");
             Assert.Contains("10:00 - 14:00", screen);
             stored = State.RequestsOff.Single(r => r.Reason == "Doctor");
             Assert.Equal(("Specific Time", "10:00", "14:00"), (stored.TimeMode, stored.FromTime, stored.ToTime));
