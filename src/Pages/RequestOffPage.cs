@@ -114,6 +114,19 @@ public class RequestOffPage : ContentPage
             pickerUnit.Items.Add(unitList[i].UnitName);
         }
         pickerUnit.SelectedIndex = 0;
+        pickerUnit.SelectedIndexChanged += async (s, e) =>
+        {
+            var maxRequestOffDaysResult = await ServiceController.GetMaximumRequestOffDays<short>(this, unitList[pickerUnit.SelectedIndex].UnitID);
+            if (maxRequestOffDaysResult.IsOK)
+            {
+                maxRequestOffDays = maxRequestOffDaysResult.Result;
+            }
+            else
+            {
+                await DisplayAlert("Oops! Something went wrong", "Can't get the maximum request off days. Please try again later", "OK");
+                EnableUI(false);
+            }
+        };
 
         StackLayout unitLayout = new StackLayout
         {

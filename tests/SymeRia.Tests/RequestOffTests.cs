@@ -73,6 +73,8 @@ namespace SymeRia.Tests
             Assert.Contains("Request off is overlapping another request off", Run("answer OK", "date 4 " + Day(9), "tap Submit"));
             var late = DateTime.Today.AddDays(95).ToString("MM-dd-yyyy", CultureInfo.InvariantCulture);
             Assert.Contains("Requests off are currently unavailable up to 90 days in advance", Run("answer OK", "date 4 " + late, "tap Submit"));
+            late = DateTime.Today.AddDays(40).ToString("MM-dd-yyyy", CultureInfo.InvariantCulture);
+            Assert.Contains("unavailable up to 30 days in advance", Run("answer OK", "pick 1 Harbor Diner Airport", "date 4 " + late, "tap Submit"));
             Assert.Contains("== New Request Off ==", Run("answer OK"));
             Assert.Equal(count, State.RequestsOff.Count);
         }
