@@ -353,7 +353,7 @@ public class RequestOffPage : ContentPage
             , null, null);
         #endregion
 
-        Content = stackContent;
+        Content = rootLayout;
     }
 
     private void PickerToDate_DateSelected(object sender, DateChangedEventArgs e)
@@ -400,6 +400,7 @@ public class RequestOffPage : ContentPage
                     if (maxRequestOffDaysResult.IsOK)
                     {
                         maxRequestOffDays = maxRequestOffDaysResult.Result;
+                        EnableUI(true);
                     }
                     
                     else
@@ -525,7 +526,7 @@ public class RequestOffPage : ContentPage
             conditionFail = true;
             await DisplayAlert("Notice", "To Date must be greater than From Date", "OK");
         }
-        else if (pickerFromTime.Time > pickerToTime.Time)
+        else if (timeMode == "Specific Time" && pickerFromTime.Time > pickerToTime.Time)
         {
             conditionFail = true;
             await DisplayAlert("Notice", "To Time must be greater than From Time", "OK");
