@@ -114,17 +114,21 @@ public class AvailabilityPage : ContentPage
 
 		if (isTimeChanged)
 		{
-			var action = DisplayAlert("Save Changes?", "Changes have been made. Do you want to save the changes?", "No", "Yes").Result;
+			// Asked without blocking the UI thread; the page stays until the answer.
+			Device.BeginInvokeOnMainThread(async () =>
+			{
+				var action = await DisplayAlert("Save Changes?", "Changes have been made. Do you want to save the changes?", "No", "Yes");
 
-			if (action)
-			{
-				MopupService.Instance.PopAsync();
-			}
-			else
-			{
-				BtnSubmit_Clicked(null, null);
-				MopupService.Instance.PopAsync();
-			}
+				if (action)
+				{
+					await Navigation.PopAsync();
+				}
+				else
+				{
+					BtnSubmit_Clicked(null, null);
+				}
+			});
+			return true;
 		}
 
 		return false;
@@ -167,7 +171,7 @@ public class AvailabilityPage : ContentPage
 		{
 			if (isTimeChanged == true)
 			{
-				if (DisplayAlert("Discard Changes?", "", "No", "Yes").Result == false)
+				if (await DisplayAlert("Discard Changes?", "", "No", "Yes") == false)
 				{
 					if (Navigation.NavigationStack.Count > 0)
 					{
@@ -1577,7 +1581,7 @@ public class AvailabilityPage : ContentPage
 	{
 		if (isTimeChanged == true)
 		{
-			var action = DisplayAlert("Discard Changes?", "", "No", "Yes").Result;
+			var action = await DisplayAlert("Discard Changes?", "", "No", "Yes");
 
 			if (action == false)
 			{
