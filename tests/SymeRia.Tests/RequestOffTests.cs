@@ -131,6 +131,19 @@ namespace SymeRia.Tests
         }
 
         [Fact]
+        public void AvailabilityDaysNeverSavedCountAsChangedOnlyWhenEdited()
+        {
+            State.Availability.Single(a => a.EmployeeID == 101 && !a.Pending).Rows.RemoveAll(r => r.DOW == "SUN" || r.DOW == "SAT");
+            OpenTab();
+            Assert.Contains("There are no changes to save.", Run("tap My Availability", "tap Submit Request"));
+            var screen = Run("answer OK");
+            screen = Run("tap " + Number(screen, "SAT", "SAT"), "time 2 09:00", "time 3 17:00", "tap OK", "tap Submit Request");
+            Assert.Contains("Your availability change request has been submitted for manager approval.", screen);
+            var saturday = State.Availability.Single(a => a.EmployeeID == 101 && a.Pending).Rows.Single(r => r.DOW == "SAT");
+            Assert.Equal(("Y", "09:00", "17:00"), (saturday.Available, saturday.Start, saturday.End));
+        }
+
+        [Fact]
         public void DisabledUnitRefusesRequestOffAndAvailabilityEditing()
         {
             OpenTab("3125550104", null);

@@ -1012,7 +1012,7 @@ public class AvailabilityPage : ContentPage
 						}
 						else
 						{
-							availabilityGroup.Add(new() { DOW = day, FirstHourOfBusinessDay = firstHourOfBusinessDay, StartHour = firstHourOfBusinessDay, StartMinute = 0, EndHour = firstHourOfBusinessDay, EndMinute = 0, Available = "Y", CompanyID = App.scheduleListGlobal[0].CompanyID, UnitID = UnitID, EmployeeID = EmployeeID });
+							availabilityGroup.Add(new() { DOW = day, FirstHourOfBusinessDay = firstHourOfBusinessDay, StartHour = firstHourOfBusinessDay, StartMinute = 0, EndHour = firstHourOfBusinessDay, EndMinute = 0, Available = "Y", CompanyID = App.scheduleListGlobal[0].CompanyID, UnitID = UnitID, EmployeeID = EmployeeID, FirstName = listEmployeeAvailability[0].FirstName, LastName = listEmployeeAvailability[0].LastName });
 						}
 					}
 
@@ -1401,7 +1401,8 @@ public class AvailabilityPage : ContentPage
 			{
 				filteredList = filteredList.OrderBy(j => listWeekDays2.IndexOf(j.DOW)).ToList();
 
-				var changes = availabilityGroup.Where(ii => filteredList.Any(j => j.DOW == ii.DOW && (j.Available != ii.Available || j.StartTime != ii.StartTime || j.EndTime != ii.EndTime))).ToList();
+				var changes = availabilityGroup.Where(ii => filteredList.Any(j => j.DOW == ii.DOW && (j.Available != ii.Available || j.StartTime != ii.StartTime || j.EndTime != ii.EndTime))
+					|| (!filteredList.Any(j => j.DOW == ii.DOW) && (ii.Available != "Y" || ii.StartTime != new TimeSpan(firstHourOfBusinessDay, 0, 0) || ii.EndTime != new TimeSpan(firstHourOfBusinessDay, 0, 0)))).ToList();
 
 				if (changes != null && changes.Count() > 0)
 				{
@@ -1410,7 +1411,7 @@ public class AvailabilityPage : ContentPage
 						var recordsToCheck = availabilityGroup.Where(k => k.DOW == day).ToList();
 						var originalRecords = filteredList.Where(l => l.DOW == day).ToList();
 
-						if ((recordsToCheck != null && recordsToCheck.Count > 0) && (originalRecords != null && originalRecords.Count > 0))
+						if ((recordsToCheck != null && recordsToCheck.Count > 0) && originalRecords != null)
 						{
 							// A different number of records for the same day counts as a change.
 							if (recordsToCheck.Count == originalRecords.Count)
