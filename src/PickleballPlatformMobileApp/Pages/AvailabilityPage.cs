@@ -1387,7 +1387,7 @@ public class AvailabilityPage : ContentPage
 		{
 			if (filteredList.Count == 0)
 			{
-				var defaultList = availabilityGroup.Where(i => i.Available != "Y" || i.StartTime != new TimeSpan(4, 0, 0) || i.EndTime != new TimeSpan(4, 0, 0)).ToList();
+				var defaultList = availabilityGroup.Where(i => i.Available != "Y" || i.StartTime != new TimeSpan(firstHourOfBusinessDay, 0, 0) || i.EndTime != new TimeSpan(firstHourOfBusinessDay, 0, 0)).ToList();
 				if ((defaultList != null && defaultList.Count() > 0) || availabilityGroup.Count != 7)
 				{
 					isTimeChanged = true;
