@@ -114,6 +114,19 @@ public class RequestOffPage : ContentPage
             pickerUnit.Items.Add(unitList[i].UnitName);
         }
         pickerUnit.SelectedIndex = 0;
+        pickerUnit.SelectedIndexChanged += async (s, e) =>
+        {
+            var maxRequestOffDaysResult = await ServiceController.GetMaximumRequestOffDays<short>(this, unitList[pickerUnit.SelectedIndex].UnitID);
+            if (maxRequestOffDaysResult.IsOK)
+            {
+                maxRequestOffDays = maxRequestOffDaysResult.Result;
+            }
+            else
+            {
+                await DisplayAlert("Oops! Something went wrong", "Can't get the maximum request off days. Please try again later", "OK");
+                EnableUI(false);
+            }
+        };
 
         StackLayout unitLayout = new StackLayout
         {
@@ -254,7 +267,10 @@ public class RequestOffPage : ContentPage
 
         pickerFromTime.PropertyChanged += (s, e) =>
         {
-            pickerToTime.Time = pickerFromTime.Time;
+            if (e.PropertyName == TimePicker.TimeProperty.PropertyName)
+            {
+                pickerToTime.Time = pickerFromTime.Time;
+            }
         };
 
         StackLayout fromTimeStack = new StackLayout
@@ -337,7 +353,7 @@ public class RequestOffPage : ContentPage
             , null, null);
         #endregion
 
-        Content = stackContent;
+        Content = rootLayout;
     }
 
     private void PickerToDate_DateSelected(object sender, DateChangedEventArgs e)
@@ -384,6 +400,7 @@ public class RequestOffPage : ContentPage
                     if (maxRequestOffDaysResult.IsOK)
                     {
                         maxRequestOffDays = maxRequestOffDaysResult.Result;
+                        EnableUI(true);
                     }
                     
                     else
@@ -509,7 +526,7 @@ public class RequestOffPage : ContentPage
             conditionFail = true;
             await DisplayAlert("Notice", "To Date must be greater than From Date", "OK");
         }
-        else if (pickerFromTime.Time > pickerToTime.Time)
+        else if (timeMode == "Specific Time" && pickerFromTime.Time > pickerToTime.Time)
         {
             conditionFail = true;
             await DisplayAlert("Notice", "To Time must be greater than From Time", "OK");

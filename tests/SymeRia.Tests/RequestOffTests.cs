@@ -19,6 +19,8 @@ namespace SymeRia.Tests
             Assert.Contains("07:00 - 10:00", screen);
             Assert.Contains("Car inspection | Status: | Denied", screen);
             Assert.DoesNotContain("Family wedding", screen);
+            Assert.Contains("Request off has been disabled by your manager.", Run("tap New Request Off"));
+            Run("answer OK");
 
             screen = Run("pick 8 Harbor Diner Downtown");
             screen = Run("tap " + Number(screen, "Family wedding", "button: Cancel"));
@@ -47,7 +49,8 @@ namespace SymeRia.Tests
             // Specific Time is offered while From and To are still today's date, as the page opens.
             screen = Run("tap New Request Off", "tap Specific Time");
             Assert.DoesNotContain("This mode is only enabled", screen);
-            screen = Run("date 4 " + Day(17), "time 6 10:00", "time 7 14:00", "type 8 Doctor", "tap Submit", "answer OK");
+            // Opening From Time again and keeping its time leaves To Time as it was set.
+            screen = Run("date 4 " + Day(17), "time 6 10:00", "time 7 14:00", "time 6 10:00", "type 8 Doctor", "tap Submit", "answer OK");
             Assert.Contains("10:00 - 14:00", screen);
             stored = State.RequestsOff.Single(r => r.Reason == "Doctor");
             Assert.Equal(("Specific Time", "10:00", "14:00"), (stored.TimeMode, stored.FromTime, stored.ToTime));
@@ -70,6 +73,8 @@ namespace SymeRia.Tests
             Assert.Contains("Request off is overlapping another request off", Run("answer OK", "date 4 " + Day(9), "tap Submit"));
             var late = DateTime.Today.AddDays(95).ToString("MM-dd-yyyy", CultureInfo.InvariantCulture);
             Assert.Contains("Requests off are currently unavailable up to 90 days in advance", Run("answer OK", "date 4 " + late, "tap Submit"));
+            late = DateTime.Today.AddDays(40).ToString("MM-dd-yyyy", CultureInfo.InvariantCulture);
+            Assert.Contains("unavailable up to 30 days in advance", Run("answer OK", "pick 1 Harbor Diner Airport", "date 4 " + late, "tap Submit"));
             Assert.Contains("== New Request Off ==", Run("answer OK"));
             Assert.Equal(count, State.RequestsOff.Count);
         }
@@ -123,6 +128,19 @@ namespace SymeRia.Tests
             screen = Run("answer OK", "tap Cancel");
             Assert.Equal(new[] { "WED | picker: Available (Available | Unavailable) | 8:00 AM - 11:00 PM | +" }, Rows(screen, "WED"));
             Assert.DoesNotContain(State.Availability, a => a.Pending && a.EmployeeID == 101);
+        }
+
+        [Fact]
+        public void AvailabilityDaysNeverSavedCountAsChangedOnlyWhenEdited()
+        {
+            State.Availability.Single(a => a.EmployeeID == 101 && !a.Pending).Rows.RemoveAll(r => r.DOW == "SUN" || r.DOW == "SAT");
+            OpenTab();
+            Assert.Contains("There are no changes to save.", Run("tap My Availability", "tap Submit Request"));
+            var screen = Run("answer OK");
+            screen = Run("tap " + Number(screen, "SAT", "SAT"), "time 2 09:00", "time 3 17:00", "tap OK", "tap Submit Request");
+            Assert.Contains("Your availability change request has been submitted for manager approval.", screen);
+            var saturday = State.Availability.Single(a => a.EmployeeID == 101 && a.Pending).Rows.Single(r => r.DOW == "SAT");
+            Assert.Equal(("Y", "09:00", "17:00"), (saturday.Available, saturday.Start, saturday.End));
         }
 
         [Fact]

@@ -140,7 +140,7 @@ public class RequestOffListPage : ContentPage
             }),
             Constraint.RelativeToParent((parent) =>
             {
-                return (App.DeviceHeight / 3) - (loadingIndicator.Measure(parent.Width, parent.Height).Request.Width / 2);
+                return (App.DeviceHeight / 3) - (loadingIndicator.Measure(parent.Width, parent.Height).Request.Height / 2);
             }));
         layoutRelativeContent.Children.Add(
             lblNoRequestOff,
@@ -202,13 +202,14 @@ public class RequestOffListPage : ContentPage
         }
     }
 
-    private void PickerUnit_SelectedIndexChanged(object sender, EventArgs e)
+    private async void PickerUnit_SelectedIndexChanged(object sender, EventArgs e)
     {
         UnitID = (short)unitList[pickerUnit.SelectedIndex].UnitID;
         if (requestOffModelList.Count > 0)
         {
             SortRequestOffList();
         }
+        await getRequestOffSetting();
     }
 
     void SortRequestOffList()
@@ -219,6 +220,7 @@ public class RequestOffListPage : ContentPage
         {
             groupedRequestOff.Add(new Grouping<string, RequestOffModel>(group.Key, group.OrderBy(i => i.FromDate).ToList()));
         }
+        lblNoRequestOff.IsVisible = groupedRequestOff.Count == 0;
     }
     #endregion
 
@@ -248,8 +250,8 @@ public class RequestOffListPage : ContentPage
             {
                 pickerUnit.Items.Add(unit.UnitName);
             }
+            pickerUnit.SelectedIndex = 0;
         }
-        pickerUnit.SelectedIndex = 0;
         layoutUnit.IsVisible = (pickerUnit.Items.Count > 1);
         await getRequestOffList();
         await getRequestOffSetting();

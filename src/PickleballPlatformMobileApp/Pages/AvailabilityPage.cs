@@ -114,17 +114,21 @@ public class AvailabilityPage : ContentPage
 
 		if (isTimeChanged)
 		{
-			var action = DisplayAlert("Save Changes?", "Changes have been made. Do you want to save the changes?", "No", "Yes").Result;
+			// Asked without blocking the UI thread; the page stays until the answer.
+			Device.BeginInvokeOnMainThread(async () =>
+			{
+				var action = await DisplayAlert("Save Changes?", "Changes have been made. Do you want to save the changes?", "No", "Yes");
 
-			if (action)
-			{
-				MopupService.Instance.PopAsync();
-			}
-			else
-			{
-				BtnSubmit_Clicked(null, null);
-				MopupService.Instance.PopAsync();
-			}
+				if (action)
+				{
+					await Navigation.PopAsync();
+				}
+				else
+				{
+					BtnSubmit_Clicked(null, null);
+				}
+			});
+			return true;
 		}
 
 		return false;
@@ -167,7 +171,7 @@ public class AvailabilityPage : ContentPage
 		{
 			if (isTimeChanged == true)
 			{
-				if (DisplayAlert("Discard Changes?", "", "No", "Yes").Result == false)
+				if (await DisplayAlert("Discard Changes?", "", "No", "Yes") == false)
 				{
 					if (Navigation.NavigationStack.Count > 0)
 					{
@@ -1008,7 +1012,7 @@ public class AvailabilityPage : ContentPage
 						}
 						else
 						{
-							availabilityGroup.Add(new() { DOW = day, FirstHourOfBusinessDay = firstHourOfBusinessDay, StartHour = firstHourOfBusinessDay, StartMinute = 0, EndHour = firstHourOfBusinessDay, EndMinute = 0, Available = "Y", CompanyID = App.scheduleListGlobal[0].CompanyID, UnitID = UnitID, EmployeeID = EmployeeID });
+							availabilityGroup.Add(new() { DOW = day, FirstHourOfBusinessDay = firstHourOfBusinessDay, StartHour = firstHourOfBusinessDay, StartMinute = 0, EndHour = firstHourOfBusinessDay, EndMinute = 0, Available = "Y", CompanyID = App.scheduleListGlobal[0].CompanyID, UnitID = UnitID, EmployeeID = EmployeeID, FirstName = listEmployeeAvailability[0].FirstName, LastName = listEmployeeAvailability[0].LastName });
 						}
 					}
 
@@ -1383,7 +1387,7 @@ public class AvailabilityPage : ContentPage
 		{
 			if (filteredList.Count == 0)
 			{
-				var defaultList = availabilityGroup.Where(i => i.Available != "Y" || i.StartTime != new TimeSpan(4, 0, 0) || i.EndTime != new TimeSpan(4, 0, 0)).ToList();
+				var defaultList = availabilityGroup.Where(i => i.Available != "Y" || i.StartTime != new TimeSpan(firstHourOfBusinessDay, 0, 0) || i.EndTime != new TimeSpan(firstHourOfBusinessDay, 0, 0)).ToList();
 				if ((defaultList != null && defaultList.Count() > 0) || availabilityGroup.Count != 7)
 				{
 					isTimeChanged = true;
@@ -1397,7 +1401,8 @@ public class AvailabilityPage : ContentPage
 			{
 				filteredList = filteredList.OrderBy(j => listWeekDays2.IndexOf(j.DOW)).ToList();
 
-				var changes = availabilityGroup.Where(ii => filteredList.Any(j => j.DOW == ii.DOW && (j.Available != ii.Available || j.StartTime != ii.StartTime || j.EndTime != ii.EndTime))).ToList();
+				var changes = availabilityGroup.Where(ii => filteredList.Any(j => j.DOW == ii.DOW && (j.Available != ii.Available || j.StartTime != ii.StartTime || j.EndTime != ii.EndTime))
+					|| (!filteredList.Any(j => j.DOW == ii.DOW) && (ii.Available != "Y" || ii.StartTime != new TimeSpan(firstHourOfBusinessDay, 0, 0) || ii.EndTime != new TimeSpan(firstHourOfBusinessDay, 0, 0)))).ToList();
 
 				if (changes != null && changes.Count() > 0)
 				{
@@ -1406,7 +1411,7 @@ public class AvailabilityPage : ContentPage
 						var recordsToCheck = availabilityGroup.Where(k => k.DOW == day).ToList();
 						var originalRecords = filteredList.Where(l => l.DOW == day).ToList();
 
-						if ((recordsToCheck != null && recordsToCheck.Count > 0) && (originalRecords != null && originalRecords.Count > 0))
+						if ((recordsToCheck != null && recordsToCheck.Count > 0) && originalRecords != null)
 						{
 							// A different number of records for the same day counts as a change.
 							if (recordsToCheck.Count == originalRecords.Count)
@@ -1577,7 +1582,7 @@ public class AvailabilityPage : ContentPage
 	{
 		if (isTimeChanged == true)
 		{
-			var action = DisplayAlert("Discard Changes?", "", "No", "Yes").Result;
+			var action = await DisplayAlert("Discard Changes?", "", "No", "Yes");
 
 			if (action == false)
 			{
