@@ -43,7 +43,7 @@ namespace SymeRia.Services
 
         private static readonly System.Net.Http.HttpClient client = new System.Net.Http.HttpClient(new ModernHttpClient.NativeMessageHandler())
         {
-            Timeout = Timeout.InfiniteTimeSpan
+            Timeout = TimeSpan.FromSeconds(100)
         };
 
         private List<string> listExclude = new List<string>();
