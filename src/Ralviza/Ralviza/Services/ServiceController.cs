@@ -130,7 +130,7 @@ namespace SymeRia.Services
             }
             else
             {
-                CrossSecureStorage.Current.DeleteKey("ALUserAuth_" + App.scheduleListGlobal[0].CellPhone);                
+                CrossSecureStorage.Current.DeleteKey("ALUserAuth_" + Settings.PhoneNumber);                
             }
         }
 
