@@ -65,6 +65,7 @@ namespace SymeRia.Pages
                 {
                     await Navigation.PopAsync();
                 }
+                return;
             }
             if (string.IsNullOrEmpty(App.AppLozicUserAuthorization))
             {
