@@ -87,7 +87,7 @@ namespace SymeRia.Pages
             {
                 Padding = 0,
                 CornerRadius = 4,
-                HeightRequest = .2,
+                HeightRequest = 2,
                 WidthRequest = 40,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.CenterAndExpand,
