@@ -67,6 +67,8 @@ namespace SymeRia.Pages
                         Html = htmlSource,
                     };
 
+                    layoutRelativeContent.Children.Clear();
+
                     Func<RelativeLayout, double> getBtnWidth = (parent) =>
                     {
                         return btnOK.Measure(parent.Width, parent.Height).Request.Width;
