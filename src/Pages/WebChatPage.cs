@@ -182,16 +182,12 @@ namespace SymeRia.Pages
                          { "DeviceID", App.DeviceID },
                          { "Device model", App.DeviceModel },
                         };
-                        Crashes.TrackError(ex, properties);
-                        Crashes.GetErrorAttachments = (ErrorReport report) =>
-                        {
-                            ErrorAttachmentLog attachment = ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt");
-                            return new ErrorAttachmentLog[] { attachment };
-                        };
+                        ErrorAttachmentLog attachment = ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt");
+                        Crashes.TrackError(ex, properties, attachment);
                     }
                 });
             }
-            return true;
+            return wv != null;
         }
     }
 }
