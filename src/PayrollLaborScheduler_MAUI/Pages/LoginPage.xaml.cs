@@ -485,6 +485,7 @@ public class LoginPage : ContentPage
                             { "Issue", "Object reference not set to an instance of an object" },
                             { "PhoneNumber", phone }, { "DeviceModel", App.DeviceModel }, { "DeviceID", App.DeviceID } });
                         EnableLoginUI(true);
+                        await DisplayAlert("Oops! Something went wrong", "Can't verify your phone number. Please try again later", "OK");
                     }
                 }
             }
