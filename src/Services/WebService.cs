@@ -257,6 +257,7 @@ namespace SymeRia.Services
             }
             catch
             {
+                wsHttpResponseMessage.StatusCode = default(HttpStatusCode);
                 wsHttpResponseMessage.Content = "";
             }
 
@@ -437,6 +438,7 @@ namespace SymeRia.Services
             }
             catch
             {
+                wsHttpResponseMessage.StatusCode = default(HttpStatusCode);
                 wsHttpResponseMessage.Content = "";
             }
 
