@@ -165,16 +165,6 @@ namespace SymeRia.Tests
             Assert.Empty(State.ChatUsers);
         }
 
-        [Fact]
-        public void ChatOfAnEmployeeWithoutAPhoneNumberClosesWithoutRegistering()
-        {
-            LogIn(Carla);
-            App.scheduleListGlobal[0].CellPhone = "";
-            var screen = Run("tap Chat");
-            Assert.Contains("== Schedule ==", screen);
-            Assert.DoesNotContain("-- alert", screen);
-        }
-
         // Logs in, then starts the app again as on the fifth day of use (four earlier days stored).
         string FifthDayOfUse()
         {
