@@ -25,7 +25,10 @@ namespace SymeRia.Tests
             screen = Run("pick 8 Harbor Diner Downtown");
             screen = Run("tap " + Number(screen, "Family wedding", "button: Cancel"));
             Assert.Contains("Are you sure you want to cancel your request off on", screen);
-            screen = Run("answer Yes");
+            // Dismissing the question with the back key keeps the request.
+            screen = Run("back");
+            Assert.Contains(State.RequestsOff, r => r.RequestOffID == 2);
+            screen = Run("tap " + Number(screen, "Family wedding", "button: Cancel"), "answer Yes");
             Assert.Contains("Your request off has been canceled!", screen);
             screen = Run("answer OK");
             Assert.DoesNotContain("Family wedding", screen);
@@ -120,7 +123,8 @@ namespace SymeRia.Tests
 
             screen = Run("tap " + Number(screen, "12:00 AM - 1:00 AM", "TUE"), "tap Delete");
             Assert.Contains("Are you sure you want to delete this availability?", screen);
-            screen = Run("answer Yes");
+            Assert.Contains("Set Tuesday Availability", Run("back"));
+            screen = Run("tap Delete", "answer Yes");
             Assert.Equal(new[] { "TUE | picker: Available (Available | Unavailable) | 8:00 AM - 11:00 PM | +" }, Rows(screen, "TUE"));
 
             screen = Run("tap " + Number(screen, "WED", "WED"), "time 3 05:00", "tap OK");

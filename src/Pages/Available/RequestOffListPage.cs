@@ -190,8 +190,8 @@ public class RequestOffListPage : ContentPage
 
     private async void RequestOffListView_BtnCancelClicked(RequestOffModel model)
     {
-        var isAccept = await DisplayAlert("Confirm", "Are you sure you want to cancel your request off on " + (model.FromDate).ToString("D") + "?", "No", "Yes");
-        if (isAccept == false)
+        var isAccept = await DisplayAlert("Confirm", "Are you sure you want to cancel your request off on " + (model.FromDate).ToString("D") + "?", "Yes", "No");
+        if (isAccept)
         {
             var dResult = await ServiceController.PostCancelRequestOff<bool>(this, model);
             if (dResult.IsOK && dResult.Result)

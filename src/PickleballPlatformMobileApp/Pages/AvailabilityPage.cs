@@ -117,9 +117,9 @@ public class AvailabilityPage : ContentPage
 			// Asked without blocking the UI thread; the page stays until the answer.
 			Device.BeginInvokeOnMainThread(async () =>
 			{
-				var action = await DisplayAlert("Save Changes?", "Changes have been made. Do you want to save the changes?", "No", "Yes");
+				var action = await DisplayAlert("Save Changes?", "Changes have been made. Do you want to save the changes?", "Yes", "No");
 
-				if (action)
+				if (!action)
 				{
 					await Navigation.PopAsync();
 				}
@@ -171,7 +171,7 @@ public class AvailabilityPage : ContentPage
 		{
 			if (isTimeChanged == true)
 			{
-				if (await DisplayAlert("Discard Changes?", "", "No", "Yes") == false)
+				if (await DisplayAlert("Discard Changes?", "", "Yes", "No"))
 				{
 					if (Navigation.NavigationStack.Count > 0)
 					{
@@ -392,7 +392,7 @@ public class AvailabilityPage : ContentPage
 
 				if (isAvailabilityEnable == true)
 				{
-					if (await DisplayAlert("Deleting Availability", "Are you sure you want to delete this availability?", "No", "Yes") == false)
+					if (await DisplayAlert("Deleting Availability", "Are you sure you want to delete this availability?", "Yes", "No"))
 					{
 						var returnItem = (EmployeeAvailabilityModel)e.Item;
 						if (returnItem != null)
@@ -1582,9 +1582,9 @@ public class AvailabilityPage : ContentPage
 	{
 		if (isTimeChanged == true)
 		{
-			var action = await DisplayAlert("Discard Changes?", "", "No", "Yes");
+			var action = await DisplayAlert("Discard Changes?", "", "Yes", "No");
 
-			if (action == false)
+			if (action)
 			{
 				if (Navigation.NavigationStack.Count > 0)
 				{
