@@ -98,6 +98,13 @@ namespace SymeRia.Tests
             Assert.DoesNotContain("-- popup --", screen);
             Assert.All(State.Messages.Where(m => m.MessageID <= 2), m => Assert.Equal("N", m.New));
             Assert.DoesNotContain("New message", Restart());
+
+            // Of more than ten new ones, the newest ten are shown.
+            State.Messages.AddRange(Enumerable.Range(1, 11).Select(i => new SymeRia.Server.Message
+            {
+                MessageID = 100 + i, UnitID = 10, EmployeeID = 101, FromSSN = -2, SenderName = "Management", MsgSubject = "Notice " + i, MsgBody = "", SentAt = DateTime.Today.AddHours(i)
+            }));
+            Assert.Contains("New message (1 of 10)\neditor: Notice 2\n", Restart());
         }
 
         // The feedback popup's sending is tested from the Settings tab (MessageSettingsTests).

@@ -558,7 +558,7 @@ public class HomePage : ContentPage
 								}
 								if (lstAnnouncement.Count > 0)
 								{
-									var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).TakeLast(10).ToList();
+									var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).Take(10).ToList();
 									if (lstShownAnnouncement.Count > 0)
 									{
 										PushNotificationConfirmPage popup1 = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
@@ -926,7 +926,7 @@ public class HomePage : ContentPage
 									}
 									if (lstAnnouncement.Count > 0)
 									{
-										var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).TakeLast(10).ToList();
+										var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).Take(10).ToList();
 										if (lstShownAnnouncement.Count > 0)
 										{
 											PushNotificationConfirmPage popup1 = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
