@@ -172,6 +172,23 @@ namespace SymeRia.Tests
             Assert.Empty(State.ChatUsers);
         }
 
+        [Fact]
+        public async Task ChatOpenedByARedirectWhenTheScheduleCouldNotLoadClosesWithoutACrash()
+        {
+            LogIn(Erin);
+            // A chat notification is tapped while the server is down: the schedule doesn't load, so there is no Chat button.
+            await Server.StopAsync();
+            Settings.RedirectPage = "SymeRia.Pages.HomePage";
+            Settings.RedirectParams = "{}";
+            Assert.Contains("Please change to a different tab", Run("resume"));
+            RestartServer();
+
+            Assert.Contains("== Chat ==\nweb: ", Run("answer OK"));
+            var screen = Run("back");
+            Assert.Contains("*Schedule", screen);
+            Assert.DoesNotContain("crash:", screen);
+        }
+
         // Logs in, then starts the app again as on the fifth day of use (four earlier days stored).
         string FifthDayOfUse()
         {

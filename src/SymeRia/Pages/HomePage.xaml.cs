@@ -1103,7 +1103,7 @@ public class HomePage : ContentPage
 			{
 				if (App.scheduleListGlobal != null && App.scheduleListGlobal.Count > 0)
 				{
-					if (await App.GetUnreadChatMessage(App.scheduleListGlobal[0].CellPhone, App.scheduleListGlobal[0].EmployeeName) == 0)
+					if (tbiChat != null && await App.GetUnreadChatMessage(App.scheduleListGlobal[0].CellPhone, App.scheduleListGlobal[0].EmployeeName) == 0)
 					{
 						tbiChat.IconImageSource = "chat.png";
 					}
