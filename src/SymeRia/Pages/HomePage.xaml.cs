@@ -292,6 +292,7 @@ public class HomePage : ContentPage
 					day.Add(currentDay.DayOfWeek.ToString().ToUpper().Substring(0, 3));
 				}
 
+				gridDate.Children.Clear();
 				for (int i = 0; i < day.Count; i++)
 				{
 					gridDate.Add(new Label
@@ -658,6 +659,7 @@ public class HomePage : ContentPage
 						day.Add(currentDay.DayOfWeek.ToString().ToUpper().Substring(0, 3));
 					}
 
+					gridDate.Children.Clear();
 					for (int i = 0; i < day.Count; i++)
 					{
 						gridDate.Add(new Label
