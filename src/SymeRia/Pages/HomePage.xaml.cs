@@ -480,7 +480,7 @@ public class HomePage : ContentPage
 							}
 						}
 						scheduleListView.ScrollTo(groupedSchedules[dayOfWeekDifferent][0], groupedSchedules[dayOfWeekDifferent], ScrollToPosition.Start, true);
-						if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed  && App.ShowAppReview)
+						if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed  && App.ShowAppReview && scheduleModelList.Count > 0)
 						{
 							Settings.IsPopupReviewShowed =true;
 							if (!App.listDateReview.Contains(DateTime.Today))
@@ -845,7 +845,7 @@ public class HomePage : ContentPage
 								}
 							}
 							scheduleListView.ScrollTo(groupedSchedules[dayOfWeekDifferent][0], groupedSchedules[dayOfWeekDifferent], ScrollToPosition.Start, true);
-							if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed && App.ShowAppReview)
+							if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed && App.ShowAppReview && scheduleModelList.Count > 0)
 							{
 								Settings.IsPopupReviewShowed =true;
 								if (!App.listDateReview.Contains(DateTime.Today))
