@@ -160,7 +160,7 @@ public class HomePage : ContentPage
 			tapShift.Tapped += (s, e) =>
 			{
 				DateTime date;
-				if (!DateTime.TryParseExact(lblGroup.Text, new string[] { "ddd, MMM dd, yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+				if (!DateTime.TryParseExact(lblGroup.Text, new string[] { "ddd, MMM dd, yyyy" }, CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
 				{
 					date = DateTime.Today;
 				}
