@@ -234,6 +234,7 @@ public class HomePage : ContentPage
 				gridDate,
 				gridCalendar,
 				new BoxView { Color = CustomColor.gray_500.ToFormsColor(), HorizontalOptions = LayoutOptions.FillAndExpand, HeightRequest = 1 },
+				ai,
 				scheduleListView
 			}
 		};
