@@ -1041,7 +1041,7 @@ public class HomePage : ContentPage
 	{
 		try
 		{
-			if (App.scheduleListGlobal != null && App.scheduleListGlobal.Count > 0)
+			if (App.scheduleListGlobal != null && App.scheduleListGlobal.Any(i => i.AllowChat))
 			{
 				var listUnit = App.scheduleListGlobal.Select(i => new { i.UnitID, i.UnitName, i.AllowChat }).Distinct();
 				if (listUnit.Count() > 1)
