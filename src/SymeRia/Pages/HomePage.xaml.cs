@@ -1026,14 +1026,7 @@ public class HomePage : ContentPage
 			}
 			eventError.Add("DeviceModel", App.DeviceModel);
 			eventError.Add("DeviceID", App.DeviceID);
-			Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, eventError);
-			Microsoft.AppCenter.Crashes.Crashes.GetErrorAttachments = (report) =>
-			{
-				return new Microsoft.AppCenter.Crashes.ErrorAttachmentLog[]
-				{
-					Microsoft.AppCenter.Crashes.ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt"),
-				};
-			};
+			Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, eventError, Microsoft.AppCenter.Crashes.ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt"));
 		}
 	}
 
