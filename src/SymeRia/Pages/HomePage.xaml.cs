@@ -1027,6 +1027,7 @@ public class HomePage : ContentPage
 			eventError.Add("DeviceModel", App.DeviceModel);
 			eventError.Add("DeviceID", App.DeviceID);
 			Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, eventError, Microsoft.AppCenter.Crashes.ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt"));
+			await DisplayAlert("Oops! Something went wrong", "Please try again later", "OK");
 		}
 	}
 
