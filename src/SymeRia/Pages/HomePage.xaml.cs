@@ -803,8 +803,8 @@ public class HomePage : ContentPage
 							}
 							for (DateTime currentDate = firstDateOfCurrentWeek; currentDate <= lastDateOfNextWeek; currentDate = currentDate.AddDays(1))
 							{
-								List<ScheduleModel> groupedSchedule = scheduleModelList.FindAll(s => s.StartTime.Date == currentDate.Date);
-								int availableShiftCount = lstAvailableShift.Count(s => s.StartTime.Date == currentDate.Date);
+								List<ScheduleModel> groupedSchedule = scheduleModelList.FindAll(s => s.BusinessDate.Date == currentDate.Date);
+								int availableShiftCount = lstAvailableShift.Count(s => s.BusinessDate.Date == currentDate.Date);
 								if (groupedSchedule.Count == 0)
 								{
 									ScheduleListViewModel model = new ScheduleListViewModel(currentDate.Date, availableShiftCount);
