@@ -1133,7 +1133,7 @@ public class HomePage : ContentPage
 
 	public static DateTime getFirstDateOfWeek(DateTime date)
 	{
-		int dayOfWeek = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - (int)date.DayOfWeek;
+		int dayOfWeek = ((int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - (int)date.DayOfWeek - 7) % 7;
 		return date.AddDays(dayOfWeek);
 	}
 
