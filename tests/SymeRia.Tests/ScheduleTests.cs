@@ -98,6 +98,13 @@ namespace SymeRia.Tests
             Assert.DoesNotContain("-- popup --", screen);
             Assert.All(State.Messages.Where(m => m.MessageID <= 2), m => Assert.Equal("N", m.New));
             Assert.DoesNotContain("New message", Restart());
+
+            // Of more than ten new ones, the newest ten are shown.
+            State.Messages.AddRange(Enumerable.Range(1, 11).Select(i => new SymeRia.Server.Message
+            {
+                MessageID = 100 + i, UnitID = 10, EmployeeID = 101, FromSSN = -2, SenderName = "Management", MsgSubject = "Notice " + i, MsgBody = "", SentAt = DateTime.Today.AddHours(i)
+            }));
+            Assert.Contains("New message (1 of 10)\neditor: Notice 2\n", Restart());
         }
 
         // The feedback popup's sending is tested from the Settings tab (MessageSettingsTests).
@@ -163,6 +170,23 @@ namespace SymeRia.Tests
             Assert.Contains("The chat feature is disabled for this unit. Please contact your manager.", screen);
             Assert.DoesNotContain("== Chat ==", Run("answer OK"));
             Assert.Empty(State.ChatUsers);
+        }
+
+        [Fact]
+        public async Task ChatOpenedByARedirectWhenTheScheduleCouldNotLoadClosesWithoutACrash()
+        {
+            LogIn(Erin);
+            // A chat notification is tapped while the server is down: the schedule doesn't load, so there is no Chat button.
+            await Server.StopAsync();
+            Settings.RedirectPage = "SymeRia.Pages.HomePage";
+            Settings.RedirectParams = "{}";
+            Assert.Contains("Please change to a different tab", Run("resume"));
+            RestartServer();
+
+            Assert.Contains("== Chat ==\nweb: ", Run("answer OK"));
+            var screen = Run("back");
+            Assert.Contains("*Schedule", screen);
+            Assert.DoesNotContain("crash:", screen);
         }
 
         // Logs in, then starts the app again as on the fifth day of use (four earlier days stored).

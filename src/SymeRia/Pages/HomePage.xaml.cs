@@ -160,7 +160,7 @@ public class HomePage : ContentPage
 			tapShift.Tapped += (s, e) =>
 			{
 				DateTime date;
-				if (!DateTime.TryParseExact(lblGroup.Text, new string[] { "ddd, MMM dd, yyyy" }, CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+				if (!DateTime.TryParseExact(lblGroup.Text, new string[] { "ddd, MMM dd, yyyy" }, CultureInfo.CurrentCulture, DateTimeStyles.None, out date))
 				{
 					date = DateTime.Today;
 				}
@@ -234,6 +234,7 @@ public class HomePage : ContentPage
 				gridDate,
 				gridCalendar,
 				new BoxView { Color = CustomColor.gray_500.ToFormsColor(), HorizontalOptions = LayoutOptions.FillAndExpand, HeightRequest = 1 },
+				ai,
 				scheduleListView
 			}
 		};
@@ -292,6 +293,7 @@ public class HomePage : ContentPage
 					day.Add(currentDay.DayOfWeek.ToString().ToUpper().Substring(0, 3));
 				}
 
+				gridDate.Children.Clear();
 				for (int i = 0; i < day.Count; i++)
 				{
 					gridDate.Add(new Label
@@ -479,7 +481,7 @@ public class HomePage : ContentPage
 							}
 						}
 						scheduleListView.ScrollTo(groupedSchedules[dayOfWeekDifferent][0], groupedSchedules[dayOfWeekDifferent], ScrollToPosition.Start, true);
-						if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed  && App.ShowAppReview)
+						if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed  && App.ShowAppReview && scheduleModelList.Count > 0)
 						{
 							Settings.IsPopupReviewShowed =true;
 							if (!App.listDateReview.Contains(DateTime.Today))
@@ -558,7 +560,7 @@ public class HomePage : ContentPage
 								}
 								if (lstAnnouncement.Count > 0)
 								{
-									var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).TakeLast(10).ToList();
+									var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).Take(10).ToList();
 									if (lstShownAnnouncement.Count > 0)
 									{
 										PushNotificationConfirmPage popup1 = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
@@ -658,6 +660,7 @@ public class HomePage : ContentPage
 						day.Add(currentDay.DayOfWeek.ToString().ToUpper().Substring(0, 3));
 					}
 
+					gridDate.Children.Clear();
 					for (int i = 0; i < day.Count; i++)
 					{
 						gridDate.Add(new Label
@@ -800,8 +803,8 @@ public class HomePage : ContentPage
 							}
 							for (DateTime currentDate = firstDateOfCurrentWeek; currentDate <= lastDateOfNextWeek; currentDate = currentDate.AddDays(1))
 							{
-								List<ScheduleModel> groupedSchedule = scheduleModelList.FindAll(s => s.StartTime.Date == currentDate.Date);
-								int availableShiftCount = lstAvailableShift.Count(s => s.StartTime.Date == currentDate.Date);
+								List<ScheduleModel> groupedSchedule = scheduleModelList.FindAll(s => s.BusinessDate.Date == currentDate.Date);
+								int availableShiftCount = lstAvailableShift.Count(s => s.BusinessDate.Date == currentDate.Date);
 								if (groupedSchedule.Count == 0)
 								{
 									ScheduleListViewModel model = new ScheduleListViewModel(currentDate.Date, availableShiftCount);
@@ -843,7 +846,7 @@ public class HomePage : ContentPage
 								}
 							}
 							scheduleListView.ScrollTo(groupedSchedules[dayOfWeekDifferent][0], groupedSchedules[dayOfWeekDifferent], ScrollToPosition.Start, true);
-							if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed && App.ShowAppReview)
+							if (App.listDateReview.Count == 5 && !Settings.IsPopupReviewShowed && App.ShowAppReview && scheduleModelList.Count > 0)
 							{
 								Settings.IsPopupReviewShowed =true;
 								if (!App.listDateReview.Contains(DateTime.Today))
@@ -926,7 +929,7 @@ public class HomePage : ContentPage
 									}
 									if (lstAnnouncement.Count > 0)
 									{
-										var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).TakeLast(10).ToList();
+										var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).Take(10).ToList();
 										if (lstShownAnnouncement.Count > 0)
 										{
 											PushNotificationConfirmPage popup1 = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
@@ -1023,14 +1026,8 @@ public class HomePage : ContentPage
 			}
 			eventError.Add("DeviceModel", App.DeviceModel);
 			eventError.Add("DeviceID", App.DeviceID);
-			Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, eventError);
-			Microsoft.AppCenter.Crashes.Crashes.GetErrorAttachments = (report) =>
-			{
-				return new Microsoft.AppCenter.Crashes.ErrorAttachmentLog[]
-				{
-					Microsoft.AppCenter.Crashes.ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt"),
-				};
-			};
+			Microsoft.AppCenter.Crashes.Crashes.TrackError(ex, eventError, Microsoft.AppCenter.Crashes.ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt"));
+			await DisplayAlert("Oops! Something went wrong", "Please try again later", "OK");
 		}
 	}
 
@@ -1038,7 +1035,7 @@ public class HomePage : ContentPage
 	{
 		try
 		{
-			if (App.scheduleListGlobal != null && App.scheduleListGlobal.Count > 0)
+			if (App.scheduleListGlobal != null && App.scheduleListGlobal.Any(i => i.AllowChat))
 			{
 				var listUnit = App.scheduleListGlobal.Select(i => new { i.UnitID, i.UnitName, i.AllowChat }).Distinct();
 				if (listUnit.Count() > 1)
@@ -1103,7 +1100,7 @@ public class HomePage : ContentPage
 			{
 				if (App.scheduleListGlobal != null && App.scheduleListGlobal.Count > 0)
 				{
-					if (await App.GetUnreadChatMessage(App.scheduleListGlobal[0].CellPhone, App.scheduleListGlobal[0].EmployeeName) == 0)
+					if (tbiChat != null && await App.GetUnreadChatMessage(App.scheduleListGlobal[0].CellPhone, App.scheduleListGlobal[0].EmployeeName) == 0)
 					{
 						tbiChat.IconImageSource = "chat.png";
 					}
@@ -1136,7 +1133,7 @@ public class HomePage : ContentPage
 
 	public static DateTime getFirstDateOfWeek(DateTime date)
 	{
-		int dayOfWeek = (int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - (int)date.DayOfWeek;
+		int dayOfWeek = ((int)CultureInfo.CurrentCulture.DateTimeFormat.FirstDayOfWeek - (int)date.DayOfWeek - 7) % 7;
 		return date.AddDays(dayOfWeek);
 	}
 
