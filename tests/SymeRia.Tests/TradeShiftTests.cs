@@ -198,7 +198,7 @@ namespace SymeRia.Tests
             Assert.Contains("To Time must be greater than From Time", Run("tap Send Message"));
             Run("answer OK", "time 5 18:00", "time 6 12:00");
             Assert.Contains("To Time must be greater than From Time", Run("tap Send Message"));
-            Assert.Contains("Are you sure you want to continue?", Run("answer OK", "time 6 20:00", "tap Send Message"));
+            Assert.Contains("Are you sure you want to continue?", Run("answer OK", "time 6 20:00", "time 5 18:00", "tap Send Message"));
             // Dismissing the question with the back key sends nothing.
             Assert.Contains("== Request To Work ==", Run("back"));
             Assert.DoesNotContain(State.Messages, m => m.MsgSubject == "request to work");
