@@ -1,11 +1,10 @@
 using CommunityToolkit.Maui.Markup;
 using System.Globalization;
-using SymeRia;
 using SymeRia.Helpers;
 using SymeRia.Models;
 using SymeRia.Services;
 
-namespace ZalraTia.Pages
+namespace SymeRia.Pages
 {
     public class PostingPage : ContentPage
     {

@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Globalization;
-using ZalraTia.Pages;
 using SymeRia.Controls;
 using SymeRia.Helpers;
 using SymeRia.Models;
@@ -180,7 +179,7 @@ public class RequestOffListPage : ContentPage
     {
         if (isRequestOffEnable && unitList != null && unitList.Count > 0)
         {
-            await Navigation.PushAsync(new ZalraTia.Pages.RequestOffPage(unitList));
+            await Navigation.PushAsync(new RequestOffPage(unitList));
         }
         else
         {

@@ -1,6 +1,5 @@
 using CommunityToolkit.Maui.Markup;
 using Microsoft.Maui.Controls.Shapes;
-using SymeRia;
 using SymeRia.Controls;
 using SymeRia.Helpers;
 using SymeRia.Models;
@@ -9,7 +8,7 @@ using System.Linq.Expressions;
 using RelativeLayout = Microsoft.Maui.Controls.Compatibility.RelativeLayout;
 using Constraint = Microsoft.Maui.Controls.Compatibility.Constraint;
 
-namespace ZalraTia.Pages;
+namespace SymeRia.Pages;
 
 public class RequestOffPage : ContentPage
 {

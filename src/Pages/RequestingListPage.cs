@@ -11,7 +11,6 @@ using SymeRia.Services;
 using SymeRia.Models;
 using SymeRia.Helpers;
 using SymeRia.Controls;
-using ZalraTia.Pages;
 using Microsoft.AppCenter.Crashes;
 
 namespace SymeRia.Pages
