@@ -106,7 +106,7 @@ public class PostRequestListView : Microsoft.Maui.Controls.ListView
             }, 0, 0);
             myGrid.Add(lblJobName, 1, 0);
             myGrid.Add(lblStatus, 2, 0);
-            Microsoft.Maui.Controls.StackLayout googleLayout1 = new()
+            Microsoft.Maui.Controls.StackLayout breakLayout = new()
             {
                 Padding = new Microsoft.Maui.Thickness(5, 0, 0, 0),
                 Orientation = Microsoft.Maui.Controls.StackOrientation.Horizontal,
@@ -118,7 +118,7 @@ public class PostRequestListView : Microsoft.Maui.Controls.ListView
                    lblShowMoreBtn
                 }
             };
-            googleLayout1.SetBinding(Microsoft.Maui.Controls.VisualElement.IsVisibleProperty, "BreakVisible");
+            breakLayout.SetBinding(Microsoft.Maui.Controls.VisualElement.IsVisibleProperty, "BreakVisible");
             return new Microsoft.Maui.Controls.ViewCell
             {
                 View = new Microsoft.Maui.Controls.StackLayout()
@@ -138,7 +138,7 @@ public class PostRequestListView : Microsoft.Maui.Controls.ListView
                         {
                             myGrid,
                             lblComment,
-                            googleLayout1,
+                            breakLayout,
                         }
                     }
                 }

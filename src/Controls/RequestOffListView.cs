@@ -9,22 +9,22 @@ namespace SymeRia.Controls
         {
             ItemTemplate = new DataTemplate(() =>
             {
-                var nameLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
-                nameLabel.SetBinding(Label.TextProperty, new Binding("DisplayTime"));
-                var timeLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
-                timeLabel.SetBinding(Label.TextProperty, new Binding("RequestedAt"));
-                Label weatherLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
-                weatherLabel.SetBinding(Label.TextProperty, new Binding("Reason"));
-                Label valueLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
-                valueLabel.SetBinding(Label.TextProperty, new Binding("Status"));
+                var displayTimeLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
+                displayTimeLabel.SetBinding(Label.TextProperty, new Binding("DisplayTime"));
+                var requestedAtLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
+                requestedAtLabel.SetBinding(Label.TextProperty, new Binding("RequestedAt"));
+                Label reasonLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
+                reasonLabel.SetBinding(Label.TextProperty, new Binding("Reason"));
+                Label statusLabel = new Label { TextColor = Color.FromRgb(0, 0, 0), HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)), LineBreakMode = LineBreakMode.TailTruncation };
+                statusLabel.SetBinding(Label.TextProperty, new Binding("Status"));
 
                 var mainStack = new StackLayout()
                 {
                     Padding = new Thickness(10, 5, 0, 5),
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Children = {
-                        nameLabel,
-                        timeLabel,
+                        displayTimeLabel,
+                        requestedAtLabel,
                             new StackLayout
                             {
                                 Orientation = StackOrientation.Horizontal,
@@ -39,7 +39,7 @@ namespace SymeRia.Controls
                                         FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                                         LineBreakMode = LineBreakMode.TailTruncation
                                     },
-                                    weatherLabel
+                                    reasonLabel
                                 }
                             },
                             new StackLayout
@@ -56,13 +56,13 @@ namespace SymeRia.Controls
                                         FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                                         LineBreakMode = LineBreakMode.TailTruncation
                                     }
-                                    , valueLabel
+                                    , statusLabel
                                 }
                                 }
                                 }
                 };
 
-                Button btnDeRepuest = new Button()
+                Button btnCancel = new Button()
                 {
                     Text = "Cancel",
                     BackgroundColor = Helpers.CustomColor.blue_400.ToFormsColor(),
@@ -72,7 +72,7 @@ namespace SymeRia.Controls
                     VerticalOptions = LayoutOptions.Center,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Button)),
                 };
-                btnDeRepuest.Clicked += BtnDirectRequest_Clicked;
+                btnCancel.Clicked += BtnCancel_Clicked;
 
                 Grid grid = new Grid
                 {
@@ -89,7 +89,7 @@ namespace SymeRia.Controls
                 }
                 };
                 grid.Add(mainStack, 0, 0);
-                grid.Add(btnDeRepuest, 1, 0);
+                grid.Add(btnCancel, 1, 0);
 
                 return new ViewCell { View = grid };
 
@@ -118,7 +118,7 @@ namespace SymeRia.Controls
 
         public delegate void BtnCancelClickedHandler(RequestOffModel model);
 
-        void BtnDirectRequest_Clicked(object sender, EventArgs e)
+        void BtnCancel_Clicked(object sender, EventArgs e)
         {
             ViewCell item = ((sender as Button).Parent as Grid).Parent as ViewCell;
             BtnCancelClicked?.Invoke(item.BindingContext as RequestOffModel);

@@ -27,7 +27,7 @@ public class AvailabilityPage : ContentPage
 	bool timePickerSelected = false;
 	bool isTimeChanged = false;
 	List<string> listWeekDays = new List<string>() { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
-	List<string> listWeekDays2 = new List<string>() { "SUN", "MON", "TUE", "WED", "THU", "FRI", "SAT" };
+	List<string> listShortWeekDays = new List<string>() { "SUN", "MON", "TUE", "WED", "THU", "FRI", "SAT" };
 	List<AvailabilityFillModel> listAvailabilityFill;
 	List<EmployeeAvailabilityModel> listEmployeeAvailability;
 	List<EmployeeAvailabilityModel> listChanges;
@@ -980,7 +980,7 @@ public class AvailabilityPage : ContentPage
 
 				if (listEmployeeAvailability != null && listEmployeeAvailability.Count > 0)
 				{
-					foreach (var day in listWeekDays2)
+					foreach (var day in listShortWeekDays)
 					{
 						var records = listEmployeeAvailability.FindAll(s => s.DOW == day);
 						if (records.Count > 0)
@@ -1019,7 +1019,7 @@ public class AvailabilityPage : ContentPage
 				}
 				else
 				{
-					foreach (var day in listWeekDays2)
+					foreach (var day in listShortWeekDays)
 					{
 						availabilityGroup.Add(new() { DOW = day, FirstHourOfBusinessDay = firstHourOfBusinessDay, StartHour = firstHourOfBusinessDay, StartMinute = 0, EndHour = firstHourOfBusinessDay, EndMinute = 0, Available = "Y", CompanyID = App.scheduleListGlobal[0].CompanyID, UnitID = UnitID, EmployeeID = EmployeeID });
 					}
@@ -1399,7 +1399,7 @@ public class AvailabilityPage : ContentPage
 			}
 			else if (filteredList.Count > 0)
 			{
-				filteredList = filteredList.OrderBy(j => listWeekDays2.IndexOf(j.DOW)).ToList();
+				filteredList = filteredList.OrderBy(j => listShortWeekDays.IndexOf(j.DOW)).ToList();
 
 				var changes = availabilityGroup.Where(ii => filteredList.Any(j => j.DOW == ii.DOW && (j.Available != ii.Available || j.StartTime != ii.StartTime || j.EndTime != ii.EndTime))
 					|| (!filteredList.Any(j => j.DOW == ii.DOW) && (ii.Available != "Y" || ii.StartTime != new TimeSpan(firstHourOfBusinessDay, 0, 0) || ii.EndTime != new TimeSpan(firstHourOfBusinessDay, 0, 0)))).ToList();

@@ -1095,8 +1095,8 @@ public class HomePage : ContentPage
 	{
 		if (App.scheduleListGlobal != null && App.scheduleListGlobal.Count > 0)
 		{
-			WebChatPage objHTMLViewerForm = new WebChatPage(App.scheduleListGlobal);
-			objHTMLViewerForm.Disappearing += async (sender, ev) =>
+			WebChatPage chatPage = new WebChatPage(App.scheduleListGlobal);
+			chatPage.Disappearing += async (sender, ev) =>
 			{
 				if (App.scheduleListGlobal != null && App.scheduleListGlobal.Count > 0)
 				{
@@ -1106,7 +1106,7 @@ public class HomePage : ContentPage
 					}
 				}
 			};
-			await Navigation.PushAsync(objHTMLViewerForm);
+			await Navigation.PushAsync(chatPage);
 		}
 	}
 
@@ -1126,8 +1126,8 @@ public class HomePage : ContentPage
 		var btn = (sender as Button);
 		if (groupedSchedules.Count > 0)
 		{
-			var kk = gridCalendar.Children.IndexOf(btn) / 2;
-			scheduleListView.ScrollTo(groupedSchedules[kk][0], groupedSchedules[kk], ScrollToPosition.Start, true);
+			var dayIndex = gridCalendar.Children.IndexOf(btn) / 2;
+			scheduleListView.ScrollTo(groupedSchedules[dayIndex][0], groupedSchedules[dayIndex], ScrollToPosition.Start, true);
 		}
 	}
 

@@ -321,9 +321,9 @@ public class LoginPage : ContentPage
                     }
                     else
                     {
-                        var newWww9 = Convert.ToInt32(last2Digits.ToString());
+                        var hostNumber = Convert.ToInt32(last2Digits);
 
-                        string newWww = "www" + newWww9.ToString();
+                        string newWww = "www" + hostNumber.ToString();
 
                         customLoginApiHostname = newWww + ".scheduling.example";
 

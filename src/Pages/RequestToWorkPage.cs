@@ -344,19 +344,19 @@ public class RequestToWorkPage : ContentPage
 
     async void BtnSendMessage_Clicked(object sender, EventArgs e)
     {
-        bool isReady = false;
+        bool conditionFail = false;
         if (gridTime.IsVisible && pickerFromTime.Time >= pickerToTime.Time)
         {
-            isReady = true;
+            conditionFail = true;
             await DisplayAlert("Notice", "To Time must be greater than From Time", "OK");
         }
         else if (String.IsNullOrEmpty(editorMessage.Text))
         {
-            isReady = true;
+            conditionFail = true;
             await DisplayAlert("Notice", "Please enter a reason for this request to work", "OK");
         }
 
-        if (!isReady && pickerUnit.SelectedIndex >= 0)
+        if (!conditionFail && pickerUnit.SelectedIndex >= 0)
         {
             var model = new MessageModel
             {

@@ -155,19 +155,19 @@ public class RequestingPage : ContentPage
             }
         }
 
-        StackLayout stk = new StackLayout() { Orientation = StackOrientation.Vertical, Children = { lblbreaks, brk1, brk2, brk3, brk4, brk5 } };
+        StackLayout stackBreaks = new StackLayout() { Orientation = StackOrientation.Vertical, Children = { lblbreaks, brk1, brk2, brk3, brk4, brk5 } };
         if (!lblbreaks.IsVisible && !brk1.IsVisible && !brk2.IsVisible && !brk3.IsVisible && !brk4.IsVisible && !brk5.IsVisible)
         {
-            stk.IsVisible = false;
+            stackBreaks.IsVisible = false;
         }
 
-        StackLayout stk1 = new StackLayout() { Orientation = StackOrientation.Vertical, Padding = new Thickness(30), Spacing = 20, Children = {
+        StackLayout mainLayout = new StackLayout() { Orientation = StackOrientation.Vertical, Padding = new Thickness(30), Spacing = 20, Children = {
                     new Label() {FontSize = Device.GetNamedSize(NamedSize.Large, typeof(Label)),
             TextColor = Color.FromRgb(0, 0, 0),
             Text = "Shift Information",FontAttributes=FontAttributes.Bold } } };
-        StackLayout stk5 = new StackLayout() { Orientation = StackOrientation.Vertical, Children = { lbldate, lbltime, stk, lblunit, lbljob, lblRequest } };
-        stk1.Children.Add(stk5);
-        stk1.Children.Add(btnSubmit);
+        StackLayout stackShiftInfo = new StackLayout() { Orientation = StackOrientation.Vertical, Children = { lbldate, lbltime, stackBreaks, lblunit, lbljob, lblRequest } };
+        mainLayout.Children.Add(stackShiftInfo);
+        mainLayout.Children.Add(btnSubmit);
 
         var rl = new RelativeLayout
         {
@@ -181,7 +181,7 @@ public class RequestingPage : ContentPage
         Func<RelativeLayout, double> getAIWidth = parent => ai.Measure(parent.Width, parent.Height).Request.Width;
 
 
-        rl.Children.Add(stk1, Constraint.Constant(0), Constraint.Constant(0), Constraint.RelativeToParent(getRWidth), Constraint.RelativeToParent(getRHeight));
+        rl.Children.Add(mainLayout, Constraint.Constant(0), Constraint.Constant(0), Constraint.RelativeToParent(getRWidth), Constraint.RelativeToParent(getRHeight));
         rl.Children.Add(ai, Constraint.RelativeToParent(parent => App.DeviceWidth / 2 - getAIWidth(parent) / 2), Constraint.RelativeToParent(parent => App.DeviceHeight / 4 - getAIWidth(parent) / 2), null, null);
         Content = new ScrollView { Content = rl };
     }

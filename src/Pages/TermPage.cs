@@ -11,7 +11,7 @@ namespace SymeRia.Pages
 {
     public class TermPage : ContentPage
     {
-        private Microsoft.Maui.Controls.WebView wvReport;
+        private Microsoft.Maui.Controls.WebView wvTerms;
         private RelativeLayout layoutRelativeContent;
         private Button btnOK;
         string fromPage;
@@ -41,7 +41,7 @@ namespace SymeRia.Pages
 
             btnOK.Clicked += BtnOK_Clicked;
 
-            wvReport = new Microsoft.Maui.Controls.WebView();
+            wvTerms = new Microsoft.Maui.Controls.WebView();
 
             Content = layoutRelativeContent;
         }
@@ -62,7 +62,7 @@ namespace SymeRia.Pages
                     {
                         htmlSource = stream.ReadToEnd();
                     }
-                    wvReport.Source = new HtmlWebViewSource
+                    wvTerms.Source = new HtmlWebViewSource
                     {
                         Html = htmlSource,
                     };
@@ -79,7 +79,7 @@ namespace SymeRia.Pages
                         return btnOK.Measure(parent.Width, parent.Height).Request.Height;
                     };
 
-                    layoutRelativeContent.Children.Add(wvReport,
+                    layoutRelativeContent.Children.Add(wvTerms,
                     Constraint.Constant(0),
                     Constraint.Constant(0),
                     Constraint.RelativeToParent((parent) =>
