@@ -77,7 +77,7 @@ public class HomePage : ContentPage
 			ColumnSpacing = 1,
 			RowSpacing = 1
 		};
-		var glInstruction = new Grid
+		gridInstruction = new Grid
 		{
 			RowDefinitions =
 			{
@@ -94,7 +94,6 @@ public class HomePage : ContentPage
 			Padding = 5,
 			BackgroundColor = CustomColor.blue_200.ToFormsColor()
 		};
-		gridInstruction = glInstruction;
 		#region XAML
 		Title = "Schedule";
 		IconImageSource = "schedule.png";
@@ -1189,8 +1188,8 @@ public class HomePage : ContentPage
 					else
 					{
 						gridChild.BackgroundColor = Colors.Transparent;
-						var startHr = Convert.ToDateTime(itemSchedule.StartTime).Hour;
-						var endHr = Convert.ToDateTime(itemSchedule.EndTime).Hour;
+						var startHr = itemSchedule.StartTime.Hour;
+						var endHr = itemSchedule.EndTime.Hour;
 						try
 						{
 							//cari posisi jam

@@ -404,7 +404,6 @@ public class LoginPage : ContentPage
                                 }
 
                                 Settings.PhoneNumber = em.PhoneNumber;
-                                Settings.PhoneNumber = em.PhoneNumber;
 
                                 em.ServerName = model.DatabaseServerName;
                                 WebService.Instance.ServiceInfo = model;

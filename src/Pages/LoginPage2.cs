@@ -370,8 +370,6 @@ namespace SymeRia.Pages
         private void EnableUI(bool enabled)
         {
             entryCode1.IsEnabled = enabled;
-            entryCode1.IsEnabled = enabled;
-            entryCode1.IsEnabled = enabled;
             entryCode2.IsEnabled = enabled;
             entryCode3.IsEnabled = enabled;
             entryCode4.IsEnabled = enabled;

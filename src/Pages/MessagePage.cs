@@ -78,9 +78,9 @@ public class MessagePage : ContentPage
                 new Label { TextColor = Color.FromRgb(0, 0, 0), VerticalTextAlignment= TextAlignment.Center,
                 FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)),
                 Text= "From: " + inputModel.SenderName + "\n" +
-                    Convert.ToDateTime(inputModel.SentDate)
+                    inputModel.SentDate
                     .ToString("ddd, MMMM dd, yyyy") + " at " +
-                    Convert.ToDateTime(inputModel.SentTime).ToString("hh:mm tt") },
+                    inputModel.SentTime.ToString("hh:mm tt") },
             }
         };
 

@@ -96,9 +96,7 @@ namespace SymeRia.Pages
             });
             stackLayout.Children.Add(btnSubmit);
 
-            StackLayout mainlayout = stackLayout;
-
-            Content = new ScrollView { Content = mainlayout };
+            Content = new ScrollView { Content = stackLayout };
         }
 
         private async void BtnSubmit_Clicked(object? sender, EventArgs e)

@@ -75,10 +75,8 @@ public class PushNotificationConfirmPage : PopupPage
         this.subject.Text = this.listMessage[this.currentIndex].MsgSubject;
         this.body.Text = this.listMessage[this.currentIndex].MsgBody;
         this.lblAuthor.Text = "From: " + this.listMessage[this.currentIndex].SenderName + "\n" +
-                              Convert.ToDateTime(this.listMessage[this.currentIndex].SentDate).ToString("ddd, MMMM dd, yyyy") + " at " +
-                              Convert.ToDateTime(this.listMessage[this.currentIndex].SentTime).ToString("hh:mm tt");
-
-        var parent = this.Content?.Parent;
+                              this.listMessage[this.currentIndex].SentDate.ToString("ddd, MMMM dd, yyyy") + " at " +
+                              this.listMessage[this.currentIndex].SentTime.ToString("hh:mm tt");
 
         StackLayout contentPanel = new StackLayout
         {
@@ -139,8 +137,8 @@ public class PushNotificationConfirmPage : PopupPage
             this.subject.Text = this.listMessage[this.currentIndex].MsgSubject;
             this.body.Text = this.listMessage[this.currentIndex].MsgBody;
             this.lblAuthor.Text = "From: " + this.listMessage[this.currentIndex].SenderName + "\n" +
-                              Convert.ToDateTime(this.listMessage[this.currentIndex].SentDate).ToString("ddd, MMMM dd, yyyy") + " at " +
-                              Convert.ToDateTime(this.listMessage[this.currentIndex].SentTime).ToString("hh:mm tt");
+                              this.listMessage[this.currentIndex].SentDate.ToString("ddd, MMMM dd, yyyy") + " at " +
+                              this.listMessage[this.currentIndex].SentTime.ToString("hh:mm tt");
         }
         else
         {

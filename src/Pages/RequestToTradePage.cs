@@ -128,9 +128,7 @@ public class RequestToTradePage : ContentPage
             HorizontalOptions = LayoutOptions.FillAndExpand,
             VerticalOptions = LayoutOptions.FillAndExpand
         };
-        RelativeLayout.IRelativeList<View> children = rl.Children;
-
-        children.Add(new StackLayout
+        rl.Children.Add(new StackLayout
         {
             Spacing = 10,
             Padding = App.PagePadding,
@@ -157,18 +155,14 @@ public class RequestToTradePage : ContentPage
         }, Constraint.Constant(0), Constraint.Constant(0),Constraint.RelativeToParent(parent => parent.Width),Constraint.RelativeToParent(parent => parent.Height));
 
         Func<RelativeLayout, double> getAIWidth = (parent) => { return loadingIndicator.Measure(parent.Width, parent.Height).Request.Width; };
-        children.Add(loadingIndicator,
+        rl.Children.Add(loadingIndicator,
             Constraint.RelativeToParent(parent =>
             {
-                var x = App.DeviceWidth / 2 - getAIWidth(parent) / 2;
-
-                return x;
+                return App.DeviceWidth / 2 - getAIWidth(parent) / 2;
             }),
             Constraint.RelativeToParent(parent =>
             {
-                var x = App.DeviceHeight / 3 - getAIWidth(parent) / 2;
-
-                return x;
+                return App.DeviceHeight / 3 - getAIWidth(parent) / 2;
             }),
             null);
 

@@ -7,7 +7,6 @@ using System;
 using SymeRia.Models;
 using Microsoft.AppCenter.Crashes;
 using System.Collections.Generic;
-using String = System.String;
 using SymeRia.Services;
 using System.Threading.Tasks;
 using SymeRia.Controls;
@@ -308,12 +307,10 @@ public class RequestToWorkPage : ContentPage
 					});
                     Crashes.GetErrorAttachments = (report) =>
                     {
-                        string text = ex.StackTrace;
-                        var attachments = new[]
+                        return new[]
                         {
-                             ErrorAttachmentLog.AttachmentWithText(text, "log.txt"),
+                             ErrorAttachmentLog.AttachmentWithText(ex.StackTrace, "log.txt"),
                         };
-                        return attachments;
                     };
                 }
             }

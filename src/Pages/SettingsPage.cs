@@ -28,24 +28,22 @@ namespace SymeRia.Pages
         #region Common template
         Label SettingsTitle(string title)
         {
-            Label labelSettingsTitle = new()
+            return new Label
             {
                 Text = title,
                 TextColor = CustomColor.blue_800.ToFormsColor(),
                 FontSize = Device.GetNamedSize(NamedSize.Medium, typeof(Label))
             };
-            return labelSettingsTitle;
         }
 
         BoxView HorizontalLine()
         {
-            BoxView horizontalLineTitle = new BoxView
+            return new BoxView
             {
                 Color = Color.FromHex("ddd"),
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 HeightRequest = 1
             };
-            return horizontalLineTitle;
         }
 
         public StackLayout SettingsLayout(string text, View view)

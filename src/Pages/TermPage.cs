@@ -54,9 +54,7 @@ namespace SymeRia.Pages
                 try
                 {
                     var assembly = typeof(TermPage).GetTypeInfo().Assembly;
-                    string resourceName = "";
-
-                    resourceName = "SymeRia.Platforms.Android.Resources.TOS.html";
+                    string resourceName = "SymeRia.Platforms.Android.Resources.TOS.html";
 
                     using (var stream = new System.IO.StreamReader(assembly.GetManifestResourceStream(resourceName)))
                     {
