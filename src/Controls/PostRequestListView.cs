@@ -2,9 +2,9 @@ using SymeRia.Models;
 
 namespace SymeRia.Controls;
 
-public class PostRequestListView : Microsoft.Maui.Controls.ListView
+public class PostRequestListView : ListView
 {
-    public Microsoft.Maui.Controls.DataTemplate? cellDataTemplate;
+    public DataTemplate? cellDataTemplate;
     public delegate void LblMyShiftBreakDetailTappedHandler(ScheduleModel model);
     public event LblMyShiftBreakDetailTappedHandler? lblMyShiftBreakDetailTapped;
 
@@ -13,104 +13,104 @@ public class PostRequestListView : Microsoft.Maui.Controls.ListView
 
     public PostRequestListView()
     {
-        cellDataTemplate = new Microsoft.Maui.Controls.DataTemplate(() =>
+        cellDataTemplate = new DataTemplate(() =>
         {
-            Microsoft.Maui.Controls.BoxView colorBoxView = new()
+            BoxView colorBoxView = new()
             {
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Fill,
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Fill,
+                HorizontalOptions = LayoutOptions.Start,
                 WidthRequest = 10,
             };
-            colorBoxView.SetBinding(Microsoft.Maui.Controls.VisualElement.BackgroundColorProperty, "DetailColor");
+            colorBoxView.SetBinding(VisualElement.BackgroundColorProperty, "DetailColor");
 
-            Microsoft.Maui.Controls.Label lblTime = new()
+            Label lblTime = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Start,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.EndAndExpand,
-                FontSize = Microsoft.Maui.Controls.Device.GetNamedSize(Microsoft.Maui.Controls.NamedSize.Small, typeof(Microsoft.Maui.Controls.Label)),
-                LineBreakMode = Microsoft.Maui.LineBreakMode.TailTruncation,
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.EndAndExpand,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                LineBreakMode = LineBreakMode.TailTruncation,
             };
-            lblTime.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "DisplayTime");
+            lblTime.SetBinding(Label.TextProperty, "DisplayTime");
 
-            Microsoft.Maui.Controls.Label lblName = new()
+            Label lblName = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Start,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.StartAndExpand,
-                FontSize = Microsoft.Maui.Controls.Device.GetNamedSize(Microsoft.Maui.Controls.NamedSize.Small, typeof(Microsoft.Maui.Controls.Label)),
-                LineBreakMode = Microsoft.Maui.LineBreakMode.TailTruncation,
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.StartAndExpand,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                LineBreakMode = LineBreakMode.TailTruncation,
             };
-            lblName.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "UnitName", stringFormat: "{0}");
+            lblName.SetBinding(Label.TextProperty, "UnitName", stringFormat: "{0}");
 
-            Microsoft.Maui.Controls.Label lblComment = new()
+            Label lblComment = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Start,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.StartAndExpand,
-                FontSize = Microsoft.Maui.Controls.Device.GetNamedSize(Microsoft.Maui.Controls.NamedSize.Small, typeof(Microsoft.Maui.Controls.Label)),
-                LineBreakMode = Microsoft.Maui.LineBreakMode.WordWrap
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.StartAndExpand,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                LineBreakMode = LineBreakMode.WordWrap
             };
-            lblComment.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "Comments");
-            lblComment.SetBinding(Microsoft.Maui.Controls.VisualElement.IsVisibleProperty, "Visible");
+            lblComment.SetBinding(Label.TextProperty, "Comments");
+            lblComment.SetBinding(VisualElement.IsVisibleProperty, "Visible");
 
-            Microsoft.Maui.Controls.Label lblJobName = new()
+            Label lblJobName = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Center,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Center,
-                FontSize = Microsoft.Maui.Controls.Device.GetNamedSize(Microsoft.Maui.Controls.NamedSize.Small, typeof(Microsoft.Maui.Controls.Label)),
-                LineBreakMode = Microsoft.Maui.LineBreakMode.TailTruncation
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                LineBreakMode = LineBreakMode.TailTruncation
             };
-            lblJobName.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "JobName");
+            lblJobName.SetBinding(Label.TextProperty, "JobName");
 
 
-            Microsoft.Maui.Controls.Label lblStatus = new()
+            Label lblStatus = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Center,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Center,
-                FontSize = Microsoft.Maui.Controls.Device.GetNamedSize(Microsoft.Maui.Controls.NamedSize.Small, typeof(Microsoft.Maui.Controls.Label)),
-                LineBreakMode = Microsoft.Maui.LineBreakMode.TailTruncation
+                HorizontalOptions = LayoutOptions.Center,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                LineBreakMode = LineBreakMode.TailTruncation
             };
-            lblStatus.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "ShiftStatus");
+            lblStatus.SetBinding(Label.TextProperty, "ShiftStatus");
 
-            Microsoft.Maui.Controls.Label lblBreakDetail = new()
+            Label lblBreakDetail = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Start,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Center,
-                FontSize = Microsoft.Maui.Controls.Device.GetNamedSize(Microsoft.Maui.Controls.NamedSize.Small, typeof(Microsoft.Maui.Controls.Label)),
-                LineBreakMode = Microsoft.Maui.LineBreakMode.WordWrap
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
+                LineBreakMode = LineBreakMode.WordWrap
             };
-            lblBreakDetail.SetBinding(Microsoft.Maui.Controls.Label.TextProperty, "BreakDetail");
+            lblBreakDetail.SetBinding(Label.TextProperty, "BreakDetail");
 
-            Microsoft.Maui.Controls.Label lblShowMoreBtn = new()
+            Label lblShowMoreBtn = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.Start,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.Center,
-                FontSize = Microsoft.Maui.Controls.Device.GetNamedSize(Microsoft.Maui.Controls.NamedSize.Small, typeof(Microsoft.Maui.Controls.Label)),
+                HorizontalOptions = LayoutOptions.Start,
+                VerticalOptions = LayoutOptions.Center,
+                FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)),
                 Text = " (details)",
-                TextColor = Microsoft.Maui.Graphics.Color.FromRgb(0, 0, 255),
-                LineBreakMode = Microsoft.Maui.LineBreakMode.WordWrap
+                TextColor = Color.FromRgb(0, 0, 255),
+                LineBreakMode = LineBreakMode.WordWrap
             };
-            lblShowMoreBtn.SetBinding(Microsoft.Maui.Controls.VisualElement.IsVisibleProperty, "ShowMoreDetails");
-            Microsoft.Maui.Controls.TapGestureRecognizer tgr = new();
+            lblShowMoreBtn.SetBinding(VisualElement.IsVisibleProperty, "ShowMoreDetails");
+            TapGestureRecognizer tgr = new();
             tgr.Tapped += Tap_Tapped;
             lblShowMoreBtn.GestureRecognizers.Add(tgr);
-            Microsoft.Maui.Controls.Grid myGrid = new()
+            Grid myGrid = new()
             {
-                HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.FillAndExpand
+                HorizontalOptions = LayoutOptions.FillAndExpand
             };
-            myGrid.RowDefinitions.Add(new Microsoft.Maui.Controls.RowDefinition { Height = new Microsoft.Maui.GridLength(App.DeviceHeight / 10, Microsoft.Maui.GridUnitType.Absolute) });
-            myGrid.ColumnDefinitions.Add(new Microsoft.Maui.Controls.ColumnDefinition { Width = new Microsoft.Maui.GridLength(2, Microsoft.Maui.GridUnitType.Star) });
-            myGrid.ColumnDefinitions.Add(new Microsoft.Maui.Controls.ColumnDefinition { Width = new Microsoft.Maui.GridLength(1, Microsoft.Maui.GridUnitType.Star) });
-            myGrid.ColumnDefinitions.Add(new Microsoft.Maui.Controls.ColumnDefinition { Width = new Microsoft.Maui.GridLength(1, Microsoft.Maui.GridUnitType.Star) });
-            myGrid.Add(new Microsoft.Maui.Controls.StackLayout()
+            myGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(App.DeviceHeight / 10, GridUnitType.Absolute) });
+            myGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(2, GridUnitType.Star) });
+            myGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            myGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+            myGrid.Add(new StackLayout()
             {
                 Children = { lblTime, lblName }
             }, 0, 0);
             myGrid.Add(lblJobName, 1, 0);
             myGrid.Add(lblStatus, 2, 0);
-            Microsoft.Maui.Controls.StackLayout breakLayout = new()
+            StackLayout breakLayout = new()
             {
-                Padding = new Microsoft.Maui.Thickness(5, 0, 0, 0),
-                Orientation = Microsoft.Maui.Controls.StackOrientation.Horizontal,
-                VerticalOptions = Microsoft.Maui.Controls.LayoutOptions.StartAndExpand,
+                Padding = new Thickness(5, 0, 0, 0),
+                Orientation = StackOrientation.Horizontal,
+                VerticalOptions = LayoutOptions.StartAndExpand,
                 Spacing = 0,
                 Children =
                 {
@@ -118,21 +118,21 @@ public class PostRequestListView : Microsoft.Maui.Controls.ListView
                    lblShowMoreBtn
                 }
             };
-            breakLayout.SetBinding(Microsoft.Maui.Controls.VisualElement.IsVisibleProperty, "BreakVisible");
-            return new Microsoft.Maui.Controls.ViewCell
+            breakLayout.SetBinding(VisualElement.IsVisibleProperty, "BreakVisible");
+            return new ViewCell
             {
-                View = new Microsoft.Maui.Controls.StackLayout()
+                View = new StackLayout()
                 {
-                    HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.FillAndExpand,
-                    Orientation = Microsoft.Maui.Controls.StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    Orientation = StackOrientation.Horizontal,
                     Children =
                 {
                     colorBoxView,
-                    new Microsoft.Maui.Controls.StackLayout()
+                    new StackLayout()
                     {
-                        Padding = new Microsoft.Maui.Thickness(10,0,0,0),
-                        HorizontalOptions = Microsoft.Maui.Controls.LayoutOptions.FillAndExpand,
-                        Orientation = Microsoft.Maui.Controls.StackOrientation.Vertical,
+                        Padding = new Thickness(10,0,0,0),
+                        HorizontalOptions = LayoutOptions.FillAndExpand,
+                        Orientation = StackOrientation.Vertical,
                         Spacing = 0,
                         Children =
                         {
@@ -149,7 +149,7 @@ public class PostRequestListView : Microsoft.Maui.Controls.ListView
     }
     void Tap_Tapped(object? sender, EventArgs e)
     {
-        Microsoft.Maui.Controls.ViewCell cell = (((((sender as Microsoft.Maui.Controls.Label)!.Parent as Microsoft.Maui.Controls.StackLayout)!.Parent as Microsoft.Maui.Controls.StackLayout)!.Parent as Microsoft.Maui.Controls.StackLayout)!.Parent as Microsoft.Maui.Controls.ViewCell)!;
+        ViewCell cell = (((((sender as Label)!.Parent as StackLayout)!.Parent as StackLayout)!.Parent as StackLayout)!.Parent as ViewCell)!;
         if (cell.BindingContext.GetType() == typeof(ScheduleModel))
             lblMyShiftBreakDetailTapped?.Invoke((cell.BindingContext as ScheduleModel)!);
         else
