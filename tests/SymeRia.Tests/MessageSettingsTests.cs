@@ -3,7 +3,7 @@ using Xunit;
 
 namespace SymeRia.Tests
 {
-    // Issue 11: the Messages tab and the Settings tab.
+    // The Messages tab and the Settings tab.
     public class MessageSettingsTests : PhoneTest
     {
         const string Trade = "Dan Evans | You have a request for direct shift trade";
