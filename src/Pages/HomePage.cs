@@ -562,10 +562,10 @@ public class HomePage : ContentPage
 									var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).Take(10).ToList();
 									if (lstShownAnnouncement.Count > 0)
 									{
-										PushNotificationConfirmPage popup1 = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
-										popup1.CloseWhenBackgroundIsClicked = false;
-										popup1.BtnConfirmClicked += PageConfirm_BtnConfirmClicked;
-										await MopupService.Instance.PushAsync(popup1, true);
+										PushNotificationConfirmPage popup = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
+										popup.CloseWhenBackgroundIsClicked = false;
+										popup.BtnConfirmClicked += PageConfirm_BtnConfirmClicked;
+										await MopupService.Instance.PushAsync(popup, true);
 									}
 								}
 							}
@@ -931,10 +931,10 @@ public class HomePage : ContentPage
 										var lstShownAnnouncement = lstAnnouncement.OrderByDescending(i => i.SentDate).ThenByDescending(i => i.SentTime).Take(10).ToList();
 										if (lstShownAnnouncement.Count > 0)
 										{
-											PushNotificationConfirmPage popup1 = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
-											popup1.CloseWhenBackgroundIsClicked = false;
-											popup1.BtnConfirmClicked += PageConfirm_BtnConfirmClicked;
-											await MopupService.Instance.PushAsync(popup1, true);
+											PushNotificationConfirmPage popup = new PushNotificationConfirmPage(lstShownAnnouncement.OrderBy(i => i.SentDate).ThenBy(i => i.SentTime).ToList());
+											popup.CloseWhenBackgroundIsClicked = false;
+											popup.BtnConfirmClicked += PageConfirm_BtnConfirmClicked;
+											await MopupService.Instance.PushAsync(popup, true);
 										}
 									}
 								}
